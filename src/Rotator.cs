@@ -26,7 +26,7 @@ public class Rotator : MonoBehaviour
         {
             rot.z -= 360;
         }
-        else if (rot.z < 360)
+        else if (rot.z < 0)
         {
             rot.z += 360;
         }

@@ -96,11 +96,11 @@ namespace IdleRocket
             set { componentTierAchievementsProperty.Value = value; }
         }
 
-        private readonly Property<Collection<AchievementContext>> missionCompletedAchievementsProperty = new Property<Collection<AchievementContext>>();
+        private readonly Property<Collection<AchievementContext>> missionsCompletedAchievementsProperty = new Property<Collection<AchievementContext>>();
         public Collection<AchievementContext> MissionsCompletedAchievements
         {
-            get { return missionCompletedAchievementsProperty.Value; }
-            set { missionCompletedAchievementsProperty.Value = value; }
+            get { return missionsCompletedAchievementsProperty.Value; }
+            set { missionsCompletedAchievementsProperty.Value = value; }
         }
 
         private readonly Property<Collection<AchievementContext>> crewAmountAchievementsProperty = new Property<Collection<AchievementContext>>();
@@ -110,11 +110,11 @@ namespace IdleRocket
             set { crewAmountAchievementsProperty.Value = value; }
         }
 
-        private readonly Property<Collection<AchievementContext>> maxLevelCharacterAchievements = new Property<Collection<AchievementContext>>();
+        private readonly Property<Collection<AchievementContext>> maxLevelCharacterAchievementsProperty = new Property<Collection<AchievementContext>>();
         public Collection<AchievementContext> MaxLevelCharacterAchievements
         {
-            get { return maxLevelCharacterAchievements.Value; }
-            set { maxLevelCharacterAchievements.Value = value; }
+            get { return maxLevelCharacterAchievementsProperty.Value; }
+            set { maxLevelCharacterAchievementsProperty.Value = value; }
         }
 
         private readonly Property<Collection<AuthProviderAchievementsContext>> authProviderAchievementsProperty = new Property<Collection<AuthProviderAchievementsContext>>();

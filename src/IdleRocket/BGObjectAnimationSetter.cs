@@ -14,20 +14,40 @@ namespace IdleRocket
 
         private ContextHolder holder;
         private StructureBGObjectContext bgObjectContext;
-        private StructureBGObjectContext context;
+
+        public float Duration = 20f;
 
         public Sequence RunningSequence;
 
         protected override void Start()
         {
             base.Start();
-            // This local hides the holder field, which stays unset. The context field used by
-            // Reset and GetContext is also never assigned here.
-            var holder = GetComponent<ContextHolder>();
+            holder = GetComponent<ContextHolder>();
             bgObjectContext = (StructureBGObjectContext) holder.Context;
             if (bgObjectContext != null)
             {
                 bgObjectContext.AnimationSetter = this;
+            }
+        }
+
+        /// <summary>
+        /// On true, lets the object fall from where BGObjectAnimationResetter put it to a quarter
+        /// screen height below the bottom, after a random delay in [RandomDelayMin, RandomDelayMax].
+        /// </summary>
+        protected override void OnValueChanged(bool newValue)
+        {
+            if (newValue && bgObjectContext != null && !bgObjectContext.AnimationRunning)
+            {
+                bgObjectContext.AnimationRunning = true;
+                float height = DpCanvasScaler.CurrentScaleFactor*transform.root.GetComponent<RectTransform>().rect.height;
+                RunningSequence = DOTween.Sequence();
+                RunningSequence.AppendInterval(Random.Range(RandomDelayMin, RandomDelayMax));
+                RunningSequence.Append(transform.DOMoveY(-height/4f, Duration).SetEase(Ease.Linear));
+                RunningSequence.AppendCallback(() =>
+                {
+                    RunningSequence = null;
+                    bgObjectContext.AnimationRunning = false;
+                });
             }
         }
 
@@ -38,14 +58,14 @@ namespace IdleRocket
             {
                 RunningSequence.Kill();
                 RunningSequence = null;
-                context.AnimationRunning = false;
+                bgObjectContext.AnimationRunning = false;
             }
             transform.position = new Vector3(10000,10000);
         }
 
         public StructureBGObjectContext GetContext()
         {
-            return context;
+            return bgObjectContext;
         }
     }
 }

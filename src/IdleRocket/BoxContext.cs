@@ -127,7 +127,7 @@ namespace IdleRocket
                 // A null or empty roll shows the failure popup and changes no state.
                 if (randomRewards == null || randomRewards.Length == 0) {
                     Debug.LogWarning("RandomLoot Roll failed!");
-                    parentContext.GetGameContext().OpenRollFailPopup();
+                    shopContext.GetGameContext().OpenRollFailPopup();
                     return;
                 }
                 this.gameContext.Unlocks = new BoxOpeningContext(this.gameContext);
@@ -179,7 +179,7 @@ namespace IdleRocket
                 // The inventory is rebuilt only when this page may have to change: tutorial or
                 // event pods, or this type now at zero.
                 if (this.BoxType.Equals("LootTokenTutorial") || this.isEventBox || MelnoviaMain.Instance.DataManager.GetItemAmount(this.BoxType, 0, 0) == 0) {
-                    parentContext.FillInventoryBoxes();
+                    shopContext.FillInventoryBoxes();
                 }
                 game.UpdateCharacterAmount();
                 game.BonusManager.CharacterAmountsChange();
@@ -230,11 +230,11 @@ namespace IdleRocket
         /// IsBuy.
         /// </summary>
         public void ShowConfirmation(string transactionID, string description, bool isBuy) {
-            parentContext.Confirmation = new ItemShopConfirmation(MelnoviaMain.Instance.DataManager.GetTransactionDefinition(transactionID), parentContext,
+            shopContext.Confirmation = new ItemShopConfirmation(MelnoviaMain.Instance.DataManager.GetTransactionDefinition(transactionID), shopContext,
                                                         new ItemShopItemContext(transactionID, ItemShopItemContext.ItemType.Pod, 
                                                                                 this.gameContext.Model, this.IsBuy, this, 0), 
                                                                                 this, game, false, isBuy, description);
-            parentContext.ShowConfirmation();
+            shopContext.ShowConfirmation();
         }
     }
 }

@@ -263,9 +263,8 @@ namespace IdleRocket
                 this.AssignButtonText = "Assign";
             }
 
-            // Here an empty id means "not in a structure", while ReassignCharacter compares
-            // against "None"; both conventions appear in this class.
-            this.IsUsed = !this.structure.Equals(string.Empty);
+            // Both an empty id and "None" mean "not in a structure".
+            this.IsUsed = !this.structure.Equals(string.Empty) && this.structure != "None";
 
             this.ExperienceResourceContext.Amount = this.character.XP;
             this.ExperienceResourceContext.Max = this.ExperienceNeeded;
@@ -534,7 +533,7 @@ namespace IdleRocket
                 this.structure = this.game.Characters.GetStructureOfCharacter(this.character.Id);
             }
 
-            this.IsUsed = !this.structure.Equals(string.Empty);
+            this.IsUsed = !this.structure.Equals(string.Empty) && this.structure != "None";
 
             this.structureDefinition = Definitions.GetStructureDefinition(this.structure);
 

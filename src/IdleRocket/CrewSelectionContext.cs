@@ -3,6 +3,7 @@ namespace IdleRocket
     using System.Collections.Generic;
     using System.Linq;
     using Lean;
+    using Melnovia;
     using Slash.Unity.DataBind.Core.Data;
 
     /// <summary>

@@ -23,7 +23,7 @@ namespace IdleRocket
         private readonly Property<string> rewardIconProperty = new Property<string>(string.Empty);
         private readonly DoubleProperty rewardAmountProperty = new DoubleProperty();
         private readonly DoubleProperty resourcePerSecondProperty = new DoubleProperty();
-        private readonly DoubleProperty resourcePerCycleProperty = new DoubleProperty();
+        private readonly DoubleProperty resourcePerCylcleProperty = new DoubleProperty();
         private readonly BoolProperty isMissionProperty = new BoolProperty();
         private readonly Property<string> missionTimeLeftProperty = new Property<string>();
 
@@ -66,7 +66,7 @@ namespace IdleRocket
                     : destination.DestinationId);
             // Results are used when present, and the single Result is appended to them; the reward
             // below reads only the first entry.
-            var rs = transaction.Results ?? (new System.Collections.Generic.List<Melnovia.TransactionDefinition.TransactionResult>());
+            var rs = transaction.Results?.ToList() ?? (new System.Collections.Generic.List<Melnovia.TransactionDefinition.TransactionResult>());
             if (transaction != null)
                 rs.Add(transaction.Result);
             // Conversion rewards are multiples of the current maximum income per second; for
@@ -101,11 +101,11 @@ namespace IdleRocket
                 RewardAmount = 1;
             }
 
-            // A normal destination whose reward is already used unlocks the next destinations of
-            // the structure's current destination during construction.
+            // A normal destination whose reward is already used unlocks its next destinations
+            // during construction.
             if (!destination.IsMission && parentContext.Structure.Game.UsedReward(destination.DestinationId))
             {
-                var nextDestinations = parentContext.Structure.CurrentDestinationDefinition.NextDestinationIDs;
+                var nextDestinations = destination.NextDestinationIDs;
                 if (nextDestinations != null)
                 {
                     foreach (string nextDestination in nextDestinations)
@@ -198,8 +198,8 @@ namespace IdleRocket
 
         public double ResourcePerCylcle
         {
-            get => resourcePerCycleProperty.Value;
-            set => resourcePerCycleProperty.Value = value;
+            get => resourcePerCylcleProperty.Value;
+            set => resourcePerCylcleProperty.Value = value;
         }
 
         public bool IsMission
@@ -259,7 +259,7 @@ namespace IdleRocket
                 string icon = getIconForMission(currentMissionTransaction);
                 // Setting the feedback and clearing it at once makes the selected structure's view
                 // play it a single time.
-                parentContext.GetParentContext().GetParentContext().SelectedStructureContext.Feedback = new ItemShopItemFeedbackContext(false, icon);
+                parentContext.GetParentContext().GetParentContext().SelectedStructureContext.Feedback = new ItemShopItemFeedbackContext(false, icon, string.Empty, ItemFeedbackTarget.Inventory);
                 parentContext.GetParentContext().GetParentContext().SelectedStructureContext.Feedback = null;
 
                 Melnovia.Tracking.TrackEvent("MissionCompleted");

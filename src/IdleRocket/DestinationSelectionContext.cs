@@ -15,7 +15,7 @@ namespace IdleRocket
         private readonly BoolProperty newUnlockProperty = new BoolProperty(false);
         private readonly Property<string> currentDestinationGraphicProperty = new Property<string>();
         private readonly Property<string> currentDestinationTypeGraphicProperty = new Property<string>();
-        private readonly Property<Collection<DestinationContext>> desinationContextsProperty = new Property<Collection<DestinationContext>>();
+        private readonly Property<Collection<DestinationContext>> destinationContextsProperty = new Property<Collection<DestinationContext>>();
         private readonly BoolProperty missionAvailableProperty = new BoolProperty();
 
 
@@ -87,8 +87,8 @@ namespace IdleRocket
 
         public Collection<DestinationContext> DestinationContexts
         {
-            get => desinationContextsProperty.Value;
-            set => desinationContextsProperty.Value = value;
+            get => destinationContextsProperty.Value;
+            set => destinationContextsProperty.Value = value;
         }
 
         public bool MissionAvailable
@@ -166,7 +166,7 @@ namespace IdleRocket
                 double time = Structure.CalculateTotalTimeForDestination(selectableDestination, range);
                 // The rate offered is the full-cycle income divided by the total travel time, for
                 // example 600 over 120 seconds gives 5 per second.
-                DestinationContexts.Add(new DestinationContext(selectableDestination, this, Structure.CalcFullCycleIncomeForDestination(selectableDestination) / time, selectableDestination.DestinationId.Equals(CurrentDestination)));
+                DestinationContexts.Add(new DestinationContext(selectableDestination, this, Structure.CalcFullCycleIncomeForDestination(selectableDestination) / time, selectableDestination.DestinationId.Equals(currentDestinationId)));
             }
 
             Tuple<List<FlightStateDefinition>, DestinationDefinition> eventDestinations = null;

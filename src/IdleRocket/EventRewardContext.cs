@@ -12,7 +12,7 @@ namespace IdleRocket
 	/// </summary>
 	public class EventRewardContext : UpdatedContext
 	{
-		private readonly Property<string> destinationToRechProperty = new Property<string>();
+		private readonly Property<string> destinationToReachProperty = new Property<string>();
 		private readonly Property<Collection<ItemShopItemContext>> rewardsProperty = new Property<Collection<ItemShopItemContext>>();
 		private readonly Property<bool> IsReachedProperty = new Property<bool>();
 		public string TransactionName;
@@ -44,8 +44,8 @@ namespace IdleRocket
 
 		public string DestinationToReach
 		{
-			get { return destinationToRechProperty.Value; }
-			set { destinationToRechProperty.Value = value; }
+			get { return destinationToReachProperty.Value; }
+			set { destinationToReachProperty.Value = value; }
 		}
 
 		public Collection<ItemShopItemContext> Rewards

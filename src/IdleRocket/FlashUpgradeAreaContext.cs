@@ -63,13 +63,13 @@ namespace IdleRocket
 		}
 
 		/// <summary>
-		/// The downgrade also pulses FlashUpgraded; only ColorState differs from OnUpgrade.
+		/// The downgrade pulses FlashDowngraded and picks the downgrade colour.
 		/// </summary>
 		public void OnDowngrade()
 		{
 			ColorState = true;
-			FlashUpgraded = true;
-			FlashUpgraded = false;
+			FlashDowngraded = true;
+			FlashDowngraded = false;
 		}
 
 

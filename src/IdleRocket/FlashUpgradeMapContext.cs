@@ -15,7 +15,7 @@ namespace IdleRocket
 		public Structure Model;
 		private FlashUpgradeAreaContext flashingArea;
 		private FlashUpgradeAreaContext clearArea;
-		private readonly Property<Collection<FlashUpgradeAreaContext>> mapRegionsProperty = new Property<Collection<FlashUpgradeAreaContext>>();
+		private readonly Property<Collection<FlashUpgradeAreaContext>> areasProperty = new Property<Collection<FlashUpgradeAreaContext>>();
 		private MapContext parentContext;
 		private double range;
 		private Dictionary<string, StructureResource> resources;
@@ -38,8 +38,8 @@ namespace IdleRocket
 
 		public Collection<FlashUpgradeAreaContext> Areas
 		{
-			get { return mapRegionsProperty.Value; }
-			set { mapRegionsProperty.Value = value; }
+			get { return areasProperty.Value; }
+			set { areasProperty.Value = value; }
 		}
 
 		public override void Update(float elapsed)

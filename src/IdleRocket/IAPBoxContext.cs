@@ -15,7 +15,7 @@ namespace IdleRocket
 		private readonly DoubleProperty currentAmountProperty = new DoubleProperty();
 		private readonly DoubleProperty neededAmountProperty = new DoubleProperty();
 		private readonly BoolProperty isContextProperty = new BoolProperty();
-		public readonly Property<string> textProperty = new Property<string>();
+		private readonly Property<string> textProperty = new Property<string>();
 		private readonly Property<string> titleProperty = new Property<string>();
 		private readonly Property<Collection<IAPContext>> iapsProperty = new Property<Collection<IAPContext>>();
 		private readonly BoolProperty backAvailableProperty = new BoolProperty();

@@ -78,19 +78,19 @@ namespace IdleRocket
             {
                 //New Game. Can be a player with a completely new save or a player using this feature for the second time
 
-                int boostFactor = (int)Melnovia.Constants.Instance.GetRemoteLong("BoostFactor");
-                var unlockDurationFactor = Melnovia.Constants.Instance.GetRemoteDouble("UnlockDuration");
-                var durationFactor = Melnovia.Constants.Instance.GetRemoteDouble("GlobalDurationFactor");
-                var incomeFactor = Melnovia.Constants.Instance.GetRemoteString("GlobalIncomeFactorString");
-                var noTierVideos = Melnovia.Constants.Instance.GetRemoteBool("NoTierVideos");
-                var soundOnStart = Melnovia.Constants.Instance.GetRemoteBool("SoundOnStart");
-                var speedUpTapping = Melnovia.Constants.Instance.GetRemoteBool("AllowSpeedUpTapping");
-                var linearSpeedLoss = Melnovia.Constants.Instance.GetRemoteBool("LinearSpeedLoss");
-                var supernova = Melnovia.Constants.Instance.GetRemoteBool("AllowSupernova");
-                var supernovaTimeReduction = Melnovia.Constants.Instance.GetRemoteBool("SupernovaReduceTime");
-                var supernovaTimeReducedFactor = Melnovia.Constants.Instance.GetRemoteDouble("SupernovaTimeReduced");
-                var startChapter = Melnovia.Constants.Instance.GetRemoteString("StardustVersion");
-                var exponentSystem = (Melnovia.LocaHelper.ExponentSystem)(int)Melnovia.Constants.Instance.GetRemoteLong("ExponentSystem");
+                int boostFactor = (int)Melnovia.Constants.Instance.GetRemoteLong("BoostFactor", true);
+                var unlockDurationFactor = Melnovia.Constants.Instance.GetRemoteDouble("UnlockDuration", true);
+                var durationFactor = Melnovia.Constants.Instance.GetRemoteDouble("GlobalDurationFactor", true);
+                var incomeFactor = Melnovia.Constants.Instance.GetRemoteString("GlobalIncomeFactorString", true);
+                var noTierVideos = Melnovia.Constants.Instance.GetRemoteBool("NoTierVideos", true);
+                var soundOnStart = Melnovia.Constants.Instance.GetRemoteBool("SoundOnStart", true);
+                var speedUpTapping = Melnovia.Constants.Instance.GetRemoteBool("AllowSpeedUpTapping", true);
+                var linearSpeedLoss = Melnovia.Constants.Instance.GetRemoteBool("LinearSpeedLoss", true);
+                var supernova = Melnovia.Constants.Instance.GetRemoteBool("AllowSupernova", true);
+                var supernovaTimeReduction = Melnovia.Constants.Instance.GetRemoteBool("SupernovaReduceTime", true);
+                var supernovaTimeReducedFactor = Melnovia.Constants.Instance.GetRemoteDouble("SupernovaTimeReduced", true);
+                var startChapter = Melnovia.Constants.Instance.GetRemoteString("StardustVersion", true);
+                var exponentSystem = (Melnovia.LocaHelper.ExponentSystem)(int)Melnovia.Constants.Instance.GetRemoteLong("ExponentSystem", true);
                 SaveData.MusicEnabled = SaveData.SoundEnabled = soundOnStart;
 
                 SaveData.Money = 0;
@@ -827,7 +827,7 @@ namespace IdleRocket
                         component.Tier++;
                         component.Level = 1;
                         SaveData.Resources[resource2] -= upgradePrice;
-                        Melnovia.Tracking.TrackEvent("Evolve_" + component.ComponentId + "_" + (component.Tier + 1).ToString("D2"));
+                        Melnovia.Tracking.TrackEvent("Evolve_" + component.ComponentId + "_" + component.Tier.ToString("D2"));
                     }
                 }
                 else if (SaveData.Resources[resource1] >= upgradePrice)
@@ -892,7 +892,7 @@ namespace IdleRocket
 
             // Bulk purchases are clamped to the remaining levels in the tier. Zero remaining
             // levels, or tier 0, returns the next tier's unlock cost when such a tier exists.
-            if (((amount + component.Level) > definition.Tiers[component.Tier].MaxLevel))
+            if ((amount > definition.Tiers[component.Tier].MaxLevel - component.Level))
             {
                 amount = definition.Tiers[component.Tier].MaxLevel - component.Level;
             }
@@ -915,9 +915,8 @@ namespace IdleRocket
 
         public bool UnlockNewStructure(string structureId, CurrencyDefinition currency)
         {
-            // Affordability uses a strict less-than, so a player holding exactly the price cannot
-            // unlock.
-            if (currency.Amount < SaveData.Resources["Money"])
+            // The money held must cover the price.
+            if (currency.Amount <= SaveData.Resources["Money"])
             {
                 addStructure(structureId);
                 SaveData.Resources["Money"] -= currency.Amount;
@@ -952,7 +951,7 @@ namespace IdleRocket
             }
             else
             {
-                firstDestination = Definitions.GetEventDestinationDefinitions(structureDef.Type).FirstOrDefault();
+                firstDestination = Definitions.GetEventDestinationDefinitions(structureId).FirstOrDefault();
             }
             IdleRocketSave.LaunchSlot newStructure = new IdleRocketSave.LaunchSlot()
             {
@@ -1002,6 +1001,7 @@ namespace IdleRocket
 
             Structures.Add(structure);
             BonusManager = new IdleRocketBonusManager(this);
+            ((StructureModel)structure).InitAchievements();
         }
 
         private void removeStructure(string structureId)

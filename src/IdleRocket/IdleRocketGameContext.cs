@@ -14,7 +14,7 @@ namespace IdleRocket
         private readonly Property<Collection<SlotContext>> allSlotsProperty = new Property<Collection<SlotContext>>(new Collection<SlotContext>());
         private readonly Property<CharacterOverviewContext> characterOverviewProperty = new Property<CharacterOverviewContext>();
         private readonly Property<StructureContext> selectedStructureContextProperty = new Property<StructureContext>();
-        private readonly Property<StructureHUDContext> rocketHUDContextProperty = new Property<StructureHUDContext>();
+        private readonly Property<StructureHUDContext> rocketHUDProperty = new Property<StructureHUDContext>();
         private readonly Property<BuyModeContext> buyModeContextProperty = new Property<BuyModeContext>(new BuyModeContext());
         private readonly Property<TutorialContext> tutorialContextProperty = new Property<TutorialContext>();
         private readonly Property<OfflineContext> offlineContextProperty = new Property<OfflineContext>();
@@ -206,8 +206,8 @@ namespace IdleRocket
 
         public StructureHUDContext RocketHUD
         {
-            get { return this.rocketHUDContextProperty.Value; }
-            set { this.rocketHUDContextProperty.Value = value; }
+            get { return this.rocketHUDProperty.Value; }
+            set { this.rocketHUDProperty.Value = value; }
         }
 
         public BuyModeContext BuyModeContext

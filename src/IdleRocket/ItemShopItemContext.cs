@@ -2,7 +2,6 @@ using Melnovia;
 using Lean;
 using Slash.Unity.DataBind.Core.Data;
 using UnityEngine;
-using Property = Slash.Unity.DataBind.Core.Data.Property;
 
 namespace IdleRocket {
 	public class ItemShopItemContext : UpdatedContext {

@@ -1,8 +1,6 @@
 using System;
 using Melnovia;
 using Slash.Unity.DataBind.Core.Data;
-using Event = Prime31.Event;
-using Property = Slash.Unity.DataBind.Core.Data.Property;
 
 namespace IdleRocket {
 	public class ItemShopSpecialOfferContext : ItemShopOneColumnPageContext {
@@ -65,30 +63,30 @@ namespace IdleRocket {
 						MelnoviaMain.Instance.DataManager.GetTransactionDefinition(result.Type);
 
 					this.stardustValue += itemTransaction.Cost.Amount * result.Amount;
-					ItemShopItemContext.ItemType type = ItemShopItemContext.ItemType.SpecialOffer;
+					ItemShopItemContext.ItemType itemType = ItemShopItemContext.ItemType.SpecialOffer;
 					if (itemTransaction.Tags != null) {
 						switch (itemTransaction.Tags[0]) {
 							case "InstantEvolve":
-								type = ItemShopItemContext.ItemType.InstantEvolve;
+								itemType = ItemShopItemContext.ItemType.InstantEvolve;
 								break;
 							case "Boost":
-								type = ItemShopItemContext.ItemType.Boost;
+								itemType = ItemShopItemContext.ItemType.Boost;
 								break;
 							case "ResourcePack":
-								type = ItemShopItemContext.ItemType.ResourcePack;
+								itemType = ItemShopItemContext.ItemType.ResourcePack;
 								break;
 							case "TimeWarp":
-								type = ItemShopItemContext.ItemType.TimeWarp;
+								itemType = ItemShopItemContext.ItemType.TimeWarp;
 								break;
 							case "Pod":
-								type = ItemShopItemContext.ItemType.InstantEvolve;
+								itemType = ItemShopItemContext.ItemType.InstantEvolve;
 								break;
 							default:
 								break;
 						}
 					}
 
-					ItemShopItemContext itemContext = new ItemShopItemContext(result.Type, type, parentContext.GetGame(),
+					ItemShopItemContext itemContext = new ItemShopItemContext(result.Type, itemType, parentContext.GetGame(),
 						true, this, result.Amount);
 					this.Items.Add(itemContext);
 				}

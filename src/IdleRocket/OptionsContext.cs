@@ -20,7 +20,7 @@ namespace IdleRocket {
         private readonly Property<Collection<AuthContext>> authProvidersProperty = new Property<Collection<AuthContext>>(new Collection<AuthContext>());
         private readonly Property<Collection<string>> availableLanguagesProperty = new Property<Collection<string>>();
         private readonly Property<string> currentLanguageProperty = new Property<string>();
-        private readonly IntProperty currentLanguageInAvailable = new IntProperty(0);
+        private readonly IntProperty currentLanguageInAvailableProperty = new IntProperty(0);
         private readonly BoolProperty isIOSProperty = new BoolProperty(false);
         private readonly BoolProperty isAndroidProperty = new BoolProperty(false);
         private readonly BoolProperty soundEnabledProperty = new BoolProperty(false);
@@ -118,11 +118,11 @@ namespace IdleRocket {
         
         public int CurrentLanguageInAvailable {
             get {
-                return currentLanguageInAvailable.Value;
+                return currentLanguageInAvailableProperty.Value;
             }
 
             set {
-                currentLanguageInAvailable.Value = value;
+                currentLanguageInAvailableProperty.Value = value;
             }
         }
 

@@ -97,7 +97,7 @@ namespace IdleRocket {
                 int missingPremium = MelnoviaMain.Instance.DataManager.GetTransactionDefinition(transactionId).Cost.Amount 
                     - MelnoviaMain.Instance.DataManager.GetItemAmount("Premium", 0);
                 
-                parentContext.Parent.DisplayIapShop("Premium", missingPremium);
+                DisplayIapShop("Premium", missingPremium);
             }
         }
         

@@ -46,7 +46,7 @@ namespace IdleRocket
             progress = 0f;
             timeInAnimation = 0f;
             modelReset = false;
-            mat.SetFloat("_Size", 0);
+            mat.SetFloat(ShaderProperty, 0);
         }
 
         private void Update()

@@ -7,7 +7,7 @@ namespace IdleRocket
 	public class ResourceListContext : UpdatedContext
 	{
 		public Structure model;
-		private readonly Property<List<ResourceContext>> resourceListProperty = new Property<List<ResourceContext>>();
+		private readonly Property<List<ResourceContext>> resourceContextsProperty = new Property<List<ResourceContext>>();
 
 		/// <summary>
 		/// This starts with an empty list, so Clear and Add work at once.
@@ -45,8 +45,8 @@ namespace IdleRocket
 
 		public List<ResourceContext> ResourceContexts
 		{
-			get { return this.resourceListProperty.Value; }
-			set { this.resourceListProperty.Value = value; }
+			get { return this.resourceContextsProperty.Value; }
+			set { this.resourceContextsProperty.Value = value; }
 		}
 
 		/// <summary>

@@ -8,16 +8,12 @@ namespace IdleRocket {
   /// Scales one background layer, then snaps it back to unit scale when the sequence ends.
   /// </summary>
   public class RocketAnimationBackgroundScale : RocketAnimationBase {
-    /// <summary>
-    /// This order differs from RocketAnimationBackground.Background, and the int value is what
-    /// indexes Backgrounds.
-    /// </summary>
     public enum Background {
       StaticBG1,
       StaticBG2,
+      FadingBG,
       StaticFG1,
       StaticFG2,
-      FadingBG,
       Max
     }
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Melnovia;
-using RocketVisualComponentContext;
+using static IdleRocket.RocketVisualComponentContext;
 using Slash.Unity.DataBind.Core.Presentation;
 using Slash.Unity.DataBind.Foundation.Setters;
 using UnityEngine;

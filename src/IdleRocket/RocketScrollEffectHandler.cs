@@ -74,9 +74,6 @@ namespace IdleRocket
 				foreach(KeyValuePair<string, List<RectTransform>> pair in parts)
 				{
 					string state = pair.Key;
-					for(int i = 0; i < pair.Value.Count; ++i)
-					{
-						RawImage rawImage = pair.Value[i].GetComponentInChildren<RawImage>();
 						float speed = stateSpeeds.ContainsKey(state) ? stateSpeeds[state] : 0f;
 						if(state.Equals(activeState))
 						{
@@ -90,6 +87,9 @@ namespace IdleRocket
 							speed = Math.Max(0f, speed/Acceleration);
 						}
 						stateSpeeds[state] = speed;
+					for(int i = 0; i < pair.Value.Count; ++i)
+					{
+						RawImage rawImage = pair.Value[i].GetComponentInChildren<RawImage>();
 						updateUV(pair.Value[i], rawImage, speed);
 					}
 				}

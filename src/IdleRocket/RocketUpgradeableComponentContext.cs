@@ -49,11 +49,11 @@ namespace IdleRocket
 
     private TransactionDefinition eventCurrencyConversion;
 
-    private readonly Property<string> componentNameContextProperty = new Property<string>();
+    private readonly Property<string> componentNameProperty = new Property<string>();
 
-    private readonly DoubleProperty moneyProperty = new DoubleProperty(-1);
+    private readonly DoubleProperty resource1Property = new DoubleProperty(-1);
 
-    private readonly DoubleProperty scienceProperty = new DoubleProperty(-1);
+    private readonly DoubleProperty resource2Property = new DoubleProperty(-1);
 
     private readonly DoubleProperty upgradeCostProperty = new DoubleProperty(-1);
     
@@ -187,20 +187,20 @@ namespace IdleRocket
 
     public string ComponentName
     {
-      get { return this.componentNameContextProperty.Value; }
-      set { this.componentNameContextProperty.Value = value; }
+      get { return this.componentNameProperty.Value; }
+      set { this.componentNameProperty.Value = value; }
     }
 
     public double Resource1
     {
-      get { return this.moneyProperty.Value; }
-      set { this.moneyProperty.Value = value; }
+      get { return this.resource1Property.Value; }
+      set { this.resource1Property.Value = value; }
     }
 
     public double Resource2
     {
-      get { return this.scienceProperty.Value; }
-      set { this.scienceProperty.Value = value; }
+      get { return this.resource2Property.Value; }
+      set { this.resource2Property.Value = value; }
     }
 
     public double UpgradeCost
@@ -862,8 +862,9 @@ namespace IdleRocket
       UpgradeCost = upgradeCostDef.Amount;
       UpgradeCostType = upgradeCostDef.Type;
 
-      // The buy mode's integer value is used directly as the level count.
-      LevelsToUpgrade = (int) BuyMode;
+      // The buy mode's integer value, capped at the levels left in the tier (at least one, for
+      // the evolve), is the level count.
+      LevelsToUpgrade = Math.Min((int) BuyMode, Math.Max(1, ComponentDefinition.Tiers[EquippedComponent.Tier].MaxLevel - EquippedComponent.Level));
 
       if (UpgradeCostContext == null)
       {

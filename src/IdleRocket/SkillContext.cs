@@ -113,7 +113,7 @@ namespace IdleRocket
                         {
                             // Zero and negative values are printed as they are, without level
                             // scaling and without a leading plus.
-                            SkillStats += b.Value + "%" + "<sprite name=\"" + Definitions.GetResourceDefinition(b.Key).Icon + "\"> ";
+                            SkillStats += b.Value + "%" + "<sprite name=\"" + Definitions.GetResourceDefinition(effect.Key).Icon + "\"> ";
                         }
                 }
 

@@ -2,9 +2,9 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using UnityEngine;
-using IdleRocketSave;
+using static IdleRocket.IdleRocketSave;
 using Melnovia;
-using CharacterManager;
+using static IdleRocket.CharacterManager;
 using System;
 
 namespace IdleRocket
@@ -645,6 +645,8 @@ namespace IdleRocket
 					Game.BonusManager.TierMinChange();
 					minTier.UpdateLeaderboardvalue();
 				}
+				UpdateMaxStats();
+				StatsUpdated = true;
 			}
 		}
 

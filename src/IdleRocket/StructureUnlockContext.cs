@@ -3,7 +3,6 @@ using UnityEngine;
 using DG.Tweening;
 using TMPro;
 using Melnovia;
-using IdleRocketSave;
 using Slash.Unity.DataBind.Core.Data;
 
 namespace IdleRocket {
@@ -143,7 +142,7 @@ namespace IdleRocket {
                 // Buys first, then toggles the unlock screen closed, so the purchase happens while
                 // this context is still valid.
                 slotContext.BuyStructure();
-                gameContext.ToggleStructureUnlock();
+                gameContext.ToggleStructureUnlock(structure, slotContext);
             }
             else {
                 // Setting true then false in the same call turns the error flash into a one-shot

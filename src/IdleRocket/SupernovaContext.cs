@@ -4,7 +4,7 @@ using UnityEngine;
 using DG.Tweening;
 using TMPro;
 using Melnovia;
-using IdleRocketSave;
+using static IdleRocket.IdleRocketSave;
 using Slash.Unity.DataBind.Core.Data;
 
 namespace IdleRocket {

@@ -4,7 +4,7 @@ using DG.Tweening;
 using TMPro;
 using Melnovia;
 using Slash.Unity.DataBind.Core.Data;
-using IdleRocketSave;
+using static IdleRocket.IdleRocketSave;
 
 namespace IdleRocket {
     /// <summary>
@@ -25,7 +25,7 @@ namespace IdleRocket {
         private readonly Property<string> lockedTimerProperty = new Property<string>();
         private readonly Property<string> lockedTimerMaxProperty = new Property<string>();
         private readonly DoubleProperty timerPercentageProperty = new DoubleProperty();
-        private readonly DoubleProperty instantUpgradePriceProperty = new DoubleProperty();
+        private readonly DoubleProperty instantEvolvePriceProperty = new DoubleProperty();
         private readonly Property<string> upgradeResourceIconProperty = new Property<string>();
         private readonly DoubleProperty upgradePriceProperty = new DoubleProperty();
         private readonly DoubleProperty itemAmountProperty = new DoubleProperty();
@@ -100,10 +100,10 @@ namespace IdleRocket {
         [DataBindProperty]
         public double InstantEvolvePrice {
             get {
-                return this.instantUpgradePriceProperty.Value;
+                return this.instantEvolvePriceProperty.Value;
             }
             set {
-                this.instantUpgradePriceProperty.Value = value;
+                this.instantEvolvePriceProperty.Value = value;
             }
         }
 

@@ -3,7 +3,6 @@ using UnityEngine;
 using DG.Tweening;
 using TMPro;
 using Melnovia;
-using IdleRocketSave;
 using Slash.Unity.DataBind.Core.Data;
 
 namespace IdleRocket {

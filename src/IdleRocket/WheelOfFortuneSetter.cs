@@ -50,8 +50,9 @@ namespace IdleRocket
         /// If the object is deactivated mid-spin, the coroutine stops. Without this reset, later
         /// spins would be refused and the button would stay hidden.
         /// </summary>
-        private void OnDisable()
+        protected override void OnDisable()
         {
+            base.OnDisable();
             isSpinning = false;
         }
 

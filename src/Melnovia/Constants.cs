@@ -195,7 +195,7 @@ namespace Melnovia
         /// value when one is present, otherwise the local default, and that result is then stored
         /// and tracked. A null result is stored too.
         /// </summary>
-        public string GetRemoteString(string param, bool newUser, bool sendEvent = true)
+        public string GetRemoteString(string param, bool newUser = false, bool sendEvent = true, bool includeBundle = false)
         {
             if (!newUser && PlayerPrefs.HasKey(param))
             {
@@ -204,7 +204,7 @@ namespace Melnovia
 
             string ret;
 
-            if (newUser && this.remoteConfigInitialized && !String.IsNullOrEmpty(FirebaseRemoteConfig.GetValue(param).StringValue))
+            if ((newUser || includeBundle) && this.remoteConfigInitialized && !String.IsNullOrEmpty(FirebaseRemoteConfig.GetValue(param).StringValue))
             {
                 ret = FirebaseRemoteConfig.GetValue(param).StringValue;
             } else
@@ -221,7 +221,7 @@ namespace Melnovia
             return ret;
         }
 
-        public double GetRemoteDouble(string param, bool newUser, bool sendEvent = true)
+        public double GetRemoteDouble(string param, bool newUser = false, bool sendEvent = true, bool includeBundle = false)
         {
             if (!newUser && PlayerPrefs.HasKey(param))
             {
@@ -230,7 +230,7 @@ namespace Melnovia
 
             double ret;
 
-            if (newUser && this.remoteConfigInitialized && !String.IsNullOrEmpty(FirebaseRemoteConfig.GetValue(param).StringValue))
+            if ((newUser || includeBundle) && this.remoteConfigInitialized && !String.IsNullOrEmpty(FirebaseRemoteConfig.GetValue(param).StringValue))
             {
                 ret = FirebaseRemoteConfig.GetValue(param).DoubleValue;
             }
@@ -248,7 +248,7 @@ namespace Melnovia
             return ret;
         }
 
-        public long GetRemoteLong(string param, bool newUser, bool sendEvent = true)
+        public long GetRemoteLong(string param, bool newUser = false, bool sendEvent = true, bool includeBundle = false)
         {
             if (!newUser && PlayerPrefs.HasKey(param))
             {
@@ -257,7 +257,7 @@ namespace Melnovia
 
             long ret;
 
-            if (newUser && this.remoteConfigInitialized && !String.IsNullOrEmpty(FirebaseRemoteConfig.GetValue(param).StringValue))
+            if ((newUser || includeBundle) && this.remoteConfigInitialized && !String.IsNullOrEmpty(FirebaseRemoteConfig.GetValue(param).StringValue))
             {
                 ret = FirebaseRemoteConfig.GetValue(param).LongValue;
             }
@@ -275,7 +275,7 @@ namespace Melnovia
             return ret;
         }
 
-        public bool GetRemoteBool(string param, bool newUser, bool sendEvent = true)
+        public bool GetRemoteBool(string param, bool newUser = false, bool sendEvent = true, bool includeBundle = false)
         {
 
             if (!newUser && PlayerPrefs.HasKey(param))
@@ -285,7 +285,7 @@ namespace Melnovia
 
             bool ret;
 
-            if (newUser && this.remoteConfigInitialized && !String.IsNullOrEmpty(FirebaseRemoteConfig.GetValue(param).StringValue))
+            if ((newUser || includeBundle) && this.remoteConfigInitialized && !String.IsNullOrEmpty(FirebaseRemoteConfig.GetValue(param).StringValue))
             {
                 ret = FirebaseRemoteConfig.GetValue(param).BooleanValue;
             }

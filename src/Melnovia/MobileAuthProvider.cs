@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using DG.Tweening;
-using DG.Tweening.Core.Enums;
 
-using SimpleJSON;
 using TMPro;
 
 using Amazon;

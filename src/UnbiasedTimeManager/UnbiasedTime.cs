@@ -270,7 +270,7 @@ namespace UnbiasedTimeManager
 
         // Should be a reliable source with support for HTTPS
         // Or any other http(s) address with support for 'Date' header ..
-        static string NETWORK_TIME_ADDRESS = "https://time.example/testfile.txt?";
-        static string NETWORK_TIME_ADDRESS_ALT = "https://time-alt.example/testfile.txt?";
+        static string NETWORK_TIME_ADDRESS => Environment.GetEnvironmentVariable("UNBIASED_TIME_URL");
+        static string NETWORK_TIME_ADDRESS_ALT => NETWORK_TIME_ADDRESS;
     }
 }

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Melnovia
+{
+    public class AssetBundleLoader : MonoBehaviour
+    {
+    }
+}

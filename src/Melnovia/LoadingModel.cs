@@ -1,0 +1,7 @@
+namespace Melnovia
+{
+    public interface LoadingModel
+    {
+        GameLoadingState LoadingState { get; }
+    }
+}

@@ -57,7 +57,7 @@ public static class Program
             EngineLoop.Frame(FrameTime);
             reportState();
 
-            if (clock.Elapsed.TotalSeconds < waitUntil)
+            if (clock.Elapsed.TotalSeconds < waitUntil || main.LoadingState != GameLoadingState.RUNNING)
             {
                 continue;
             }

@@ -39,6 +39,7 @@ namespace Melnovia {
         private bool videoInProgress;
         private double lastSyncTime;
         private bool isNewPlayer;
+        private bool useCloudSaveRead;
 
         private List<VideoReward> VideoRewards = new List<VideoReward>();
 
@@ -159,12 +160,13 @@ namespace Melnovia {
             }
 
             // Remote config is only read for new players or for accounts that are not guests.
-            if (isNewPlayer || !platformManager.IsGuest) {
+            if ((isNewPlayer || !platformManager.IsGuest) && !useCloudSaveRead) {
                 if (!UseCloudSave && Constants.Instance.Ready) {
                     // set from remote config
                     UseCloudSave = Constants.Instance.GetRemoteBool(Constants.Type.UseCloudSave.ToString(), true, true);
                     Debug.Log("Use CloudSave for new player: " + UseCloudSave);
                     isNewPlayer = false;
+                    useCloudSaveRead = true;
                 }
             }
         }

@@ -3,9 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
-using DG.Tweening;
 
-using TMPro;
 
 using Amazon;
 using Amazon.Runtime;

@@ -311,17 +311,17 @@ namespace IdleRocket
             AchievementLevel = achievement.GetCurrentAchievementValue();
             if(lastLevel != AchievementLevel)
             {
+                // The previous goal, reward and tier prefix are saved before they are rebuilt, so the
+                // feedback view shows the step just reached, the final one too.
+                OldNextLevel = NextLevel;
+                OldResult = Result;
+                OldDestinationTier = DestinationTier;
                 //Set Properties of the Context
                 //Ressource Achievement
                 if (isResourceAchievement && resourceAchievement != null)
                 {
                     if (resourceAchievement.ResourceAmounts.Length > AchievementLevel)
                     {
-                        // The previous goal and reward are saved before they are overwritten, but
-                        // only when a next level exists. On reaching the final level, the Old*
-                        // values stay from the step before.
-                        OldNextLevel = NextLevel;
-                        OldResult = Result;
                         // This Result differs from the constructor: the percentage comes before
                         // the sprite and the size tag is added. After the first level-up the
                         // formatting switches to this form.
@@ -341,8 +341,6 @@ namespace IdleRocket
                 {
                     if (tierAchievement.AverageTiers.Length > AchievementLevel)
                     {
-                        OldNextLevel = NextLevel;
-                        OldResult = Result;
                         NextLevel = tierAchievement.AverageTiers[(int)AchievementLevel].ToString();
                         Result = "+" + ((tierAchievement.EffectValues[(int)AchievementLevel] - 1) * 100) + "% <size=+4>";
                         // Unlike the constructor, GetStructure() is not null-checked here.
@@ -365,10 +363,6 @@ namespace IdleRocket
                 {
                     if (destinationAchievement.TransactionIds.Length > AchievementLevel)
                     {
-                        OldNextLevel = NextLevel;
-                        OldResult = Result;
-                        // Only the destination branch also saves the previous tier prefix.
-                        OldDestinationTier = DestinationTier;
                         DestinationDefinition dd = Definitions.GetDestinationDefinition(destinationAchievement.TransactionIds[(int)AchievementLevel]);
                         DestinationTier = dd.Tier + ": ";
                         NextLevel = dd.Title;
@@ -388,8 +382,6 @@ namespace IdleRocket
                 {
                     if (missionsCompletedAchievement.MissionsCompleted.Length > AchievementLevel)
                     {
-                        OldNextLevel = NextLevel;
-                        OldResult = Result;
                         NextLevel = missionsCompletedAchievement.MissionsCompleted[(int)AchievementLevel].ToString();
                         string resource = "Money";
                         if (missionsCompletedAchievement.EffectIndex == "GlobalScience") resource = "Science";
@@ -408,8 +400,6 @@ namespace IdleRocket
                 {
                     if (crewAmountAchievement.CharacterAmounts.Length > AchievementLevel)
                     {
-                        OldNextLevel = NextLevel;
-                        OldResult = Result;
                         NextLevel = crewAmountAchievement.CharacterAmounts[(int)AchievementLevel].ToString();
                         Result = LeanLocalization.GetTranslationText(MelnoviaMain.Instance.DataManager.GetTransactionDefinition(crewAmountAchievement.EffectTransactions[(int)AchievementLevel]).Result.Type);
                     }
@@ -426,8 +416,6 @@ namespace IdleRocket
                 {
                     if (maxCharacterLevelAchievement.MaxLevels.Length > AchievementLevel)
                     {
-                        OldNextLevel = NextLevel;
-                        OldResult = Result;
                         NextLevel = maxCharacterLevelAchievement.MaxLevels[(int)AchievementLevel].ToString();
                         TransactionDefinition transDef = MelnoviaMain.Instance.DataManager.GetTransactionDefinition(maxCharacterLevelAchievement.EffectTransactions[(int)AchievementLevel]);
                         Result = transDef.Result.Amount + " " + LeanLocalization.GetTranslationText(transDef.Result.Type);

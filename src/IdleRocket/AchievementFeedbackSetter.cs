@@ -56,7 +56,7 @@ namespace IdleRocket
             Sequence seq = DOTween.Sequence();
             // Pops in with an overshoot over 0.7 s and stays for 10 s. Then it parks off screen
             // before going back to the pool, so it is no longer visible when reused.
-            seq.Append(containerTransform.DOScale(Vector3.one*1f, 0.7f)).SetEase(Ease.OutBack);
+            seq.Append(containerTransform.DOScale(Vector3.one*1f, 0.7f).SetEase(Ease.OutBack));
             seq.AppendInterval(10f);
             seq.AppendCallback(() => containerTransform.transform.position = new Vector3(10000, 10000, 0));
             seq.AppendCallback(() =>

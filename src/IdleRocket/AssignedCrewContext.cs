@@ -163,6 +163,7 @@ namespace IdleRocket
             if (this.currentCharacter != character)
             {
                 this.currentCharacter = character;
+                this.level = 0;
                 // An empty slot clears icon, background and name; the null CharacterName is what
                 // the availability check further down keys on.
                 if (this.currentCharacter == this.game.Characters.UnassignedCharacter)
@@ -180,9 +181,9 @@ namespace IdleRocket
                 }
             }
 
-            // level starts at 0, so the first frame with an assigned character always builds the
-            // skills and refreshes the components. After that, only a level change or a character
-            // swap to a different level triggers this.
+            // level starts at 0 and is reset on a character change, so the first frame with a newly
+            // assigned character always builds the skills and refreshes the components. After
+            // that, only a level change triggers this.
             if (this.currentCharacter.Level != this.level && this.currentCharacter != this.game.Characters.UnassignedCharacter)
             {
                 this.UpdateCharacterStats();

@@ -30,8 +30,8 @@ namespace IdleRocket
 			bool deal = false, bool popular = false)
 		{
 			this.parentContext = parentContext;
-			// The suffix only changes which transaction is bought. The icon, title and real-money
-			// price below use the unsuffixed id.
+			// The suffix only changes which transaction is bought and priced. The icon and title
+			// below use the unsuffixed id.
 			this.transactionId = transactionId + testValue;
 			IsBestDeal = deal;
 			IsPopular = popular;
@@ -47,7 +47,7 @@ namespace IdleRocket
 			isPremium = transactionId.Contains("Premium");
 			if (isPremium)
 			{
-				RlmPriceText = MelnoviaMain.Instance.PlatformManager.GetAsRealMoneyString(transactionId);
+				RlmPriceText = MelnoviaMain.Instance.PlatformManager.GetAsRealMoneyString(this.transactionId);
 			}
 			else
 			{
@@ -176,7 +176,7 @@ namespace IdleRocket
 				PremiumSaleAvailable = parentContext.PremiumSaleAvailable;
 				// AdditionalPremium is read as a percentage. For example, 20 applied to an offer
 				// of 500 gives a sale value of 100.
-				double additionalPremium = MelnoviaMain.Instance.DataManager.GetItemAmount("AdditionalPremium") / 100;
+				double additionalPremium = MelnoviaMain.Instance.DataManager.GetItemAmount("AdditionalPremium") / 100.0;
 				SaleValue = ResourceValue * additionalPremium;
 				RlmPriceText = MelnoviaMain.Instance.PlatformManager.GetAsRealMoneyString(transactionId);
 			}

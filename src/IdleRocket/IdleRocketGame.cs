@@ -628,7 +628,7 @@ namespace IdleRocket
                             {
                                 Melnovia.Tracking.TrackEvent("EventRunning");
                             }
-                            EventRunning = true;
+                            EventRunning = true; EventAnnounced = false;
                         }
                         else if (runningAnnouncementTime > 0)
                         {
@@ -636,7 +636,7 @@ namespace IdleRocket
                             {
                                 Melnovia.Tracking.TrackEvent("EventOver");
                             }
-                            EventOver = true;
+                            EventOver = true; EventAnnounced = EventRunning = false;
                             while (Structures.Count > 3)
                             {
                                 removeStructure(SaveData.Slots[SaveData.Slots.Count - 1].StructureId);

@@ -899,6 +899,9 @@ namespace IdleRocket
                 || Model.ForceRebuildSlotDisplay)
             {
                 rebuildStructures();
+                // A new structure comes with a new bonus manager, whose achievements the overview
+                // must list.
+                AchievementOverview = new AchievementOverviewContext(this);
             }
             // These snapshots must be taken after the check above. Otherwise the comparison would
             // always see equal values and never trigger a rebuild.
@@ -1164,7 +1167,7 @@ namespace IdleRocket
                     }
                 }
 
-                EventInformation.JoinedEvent = Model.EventJoined;
+                JoinedEvent = EventInformation.JoinedEvent = Model.EventJoined;
             }
 
             if (ItemShop.PremiumSaleAvailable)
@@ -1237,6 +1240,7 @@ namespace IdleRocket
                 GenericPopup.Replace(title, text, information);
             }
             GenericPopupDisplayed = true;
+            updateBlockForPopup();
         }
 
         public void ToggleItemShop(string target = "Top")

@@ -327,6 +327,7 @@ namespace IdleRocket
 			if (ShopDisplayed)
 			{
 				IapShop.Update(elapsed);
+				InstantEvolvePage.Update(elapsed);
 				BoostsPage.Update(elapsed);
 				TimeWarpPage.Update(elapsed);
 				ResourcePackPage.Update(elapsed);
@@ -343,7 +344,6 @@ namespace IdleRocket
 				BoostsInventory.Update(elapsed);
 				ResourcePackInventory.Update(elapsed);
 				TimeWarpInventory.Update(elapsed);
-				ResourcePackInventory.Update(elapsed);
 
 				foreach (var item in AllPodsOpen)
 				{
@@ -395,13 +395,13 @@ namespace IdleRocket
 			if (CurrentPromo != null && newPromo != null && CurrentPromo != newPromo)
 			{
 				promoChanged = true;
-				resetPromos();
+				resetPromos(true, false);
 			}
 			CurrentPromo = newPromo;
 
 			if (CurrentEventPromo != null && newEventPromo != null && CurrentEventPromo != newEventPromo)
 			{
-				resetPromos();
+				resetPromos(false, true);
 			}
 			CurrentEventPromo = newEventPromo;
 
@@ -413,7 +413,7 @@ namespace IdleRocket
 			{
 				if (PremiumSaleAvailable || IapOfferAvailable || StardustOfferAvailable || MultiplierAvailable)
 				{
-					resetPromos();
+					resetPromos(true, CurrentEventPromo == null);
 				}
 			}
 
@@ -481,29 +481,31 @@ namespace IdleRocket
 			}
 			else if (newPromoDefinition.Cost.Type.Equals("RLM"))
 			{
-				IapSpecialOffer = new ItemShopSpecialOfferContext(newPromoDefinition.Cost.Type, parentContext.Model, this, CurrentPromo);
+				if (IapSpecialOffer == null)
+					IapSpecialOffer = new ItemShopSpecialOfferContext(newPromoDefinition.Cost.Type, parentContext.Model, this, CurrentPromo);
 				IapOfferAvailable = true;
 			}
 			else if(!newPromoDefinition.Properties.ContainsKey("IsEvent") && !newPromoDefinition.Properties.ContainsKey("IsEventAnnouncement"))
 			{
-				StardustSpecialOffer = new ItemShopSpecialOfferContext(newPromoDefinition.Cost.Type, parentContext.Model, this, CurrentPromo);
+				if (StardustSpecialOffer == null)
+					StardustSpecialOffer = new ItemShopSpecialOfferContext(newPromoDefinition.Cost.Type, parentContext.Model, this, CurrentPromo);
 				StardustOfferAvailable = true;
 			}
 		}
 
-		private void resetPromos()
+		private void resetPromos(bool offers, bool eventPods)
 		{
-			if(CurrentPromo == null)
+			if (offers)
 			{
-				// Offers are cleared only when no regular promo is current; a call caused by an
-				// event change with a live promo leaves them in place.
+				// The offers of the old promo are cleared; an event change alone leaves them in
+				// place.
 				StardustOfferAvailable = IapOfferAvailable = PremiumSaleAvailable = MultiplierAvailable = parentContext.IapBox.PremiumSaleAvailable = IapShop.PremiumSaleAvailable = false;
 				IapSpecialOffer = StardustSpecialOffer = null;
 				MultiplierOffer = null;
 				parentContext.IapBox.PremiumSaleAmount = IapShop.PremiumSaleAmount = string.Empty;
 			}
 
-			if(CurrentEventPromo == null)
+			if (eventPods)
 			{
 				// Index 0 of AllPodsBuy is the permanent LootToken1 box added in the constructor;
 				// every later entry is an event pod, so removing all but the first drops the event

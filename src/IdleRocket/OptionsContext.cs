@@ -223,7 +223,7 @@ namespace IdleRocket {
 
         private void initSound() {
             MusicEnabled = parentContext.Model.SaveData.MusicEnabled;
-            SoundEnabled = parentContext.Model.SaveData.SoundEnabled;
+            SoundManager.SoundEnabled = SoundEnabled = parentContext.Model.SaveData.SoundEnabled;
             // User properties are pushed at open so analytics reflects the saved setting even if
             // it is never toggled.
             Tracking.SetUserProperty("Music", MusicEnabled.ToString());
@@ -316,7 +316,7 @@ namespace IdleRocket {
             SoundEnabled = !SoundEnabled;
             // The save data is written as well so the choice persists; the bound property alone is
             // not saved.
-            parentContext.Model.SaveData.SoundEnabled = SoundEnabled;
+            SoundManager.SoundEnabled = parentContext.Model.SaveData.SoundEnabled = SoundEnabled;
             Tracking.SetUserProperty("Sound", SoundEnabled.ToString());
         }
 

@@ -87,8 +87,10 @@ namespace IdleRocket {
         /// 150 held asks for 50.
         /// </summary>
         public void Buy() {
-            // transactionId is only set while below the cap, so at the cap this still uses the
-            // last id set.
+            // transactionId is only set while below the cap, so at the cap the offer is refused.
+            if (MelnoviaMain.Instance.DataManager.GetItemAmount("PremiumMultiplier", 0) >= MAX_MULTIPLIER) {
+                return;
+            }
             if (MelnoviaMain.Instance.DataManager.GetItemAmount("Premium", 0) >= MelnoviaMain.Instance.DataManager.GetTransactionDefinition(transactionId).Cost.Amount) {
                 MelnoviaMain.Instance.DataManager.ExecuteTransaction(transactionId, true, true, 1);
                 refreshInformation();

@@ -35,8 +35,8 @@ namespace IdleRocket {
     protected override Sequence playAnim() {
       Sequence newAnim = DOTween.Sequence();
       newAnim
-        .Insert(Delay, animationSetter.Backgrounds[(int)BackgroundId].DOLocalMove(Move * animationSetter.LayoutScaleFactor, Duration))
-        .SetEase(AnimEase);
+        .Insert(Delay, animationSetter.Backgrounds[(int)BackgroundId].DOLocalMove(Move * animationSetter.LayoutScaleFactor, Duration)
+        .SetEase(AnimEase));
       return newAnim;
     }
   } // class

@@ -33,8 +33,8 @@ namespace IdleRocket {
       animationSetter.Backgrounds[(int)BackgroundId].localScale = Vector3.one;
       Sequence newAnim = DOTween.Sequence();
       newAnim
-        .Insert(Delay, animationSetter.Backgrounds[(int)BackgroundId].DOScale(Scale, Duration))
-        .SetEase(AnimEase);
+        .Insert(Delay, animationSetter.Backgrounds[(int)BackgroundId].DOScale(Scale, Duration)
+        .SetEase(AnimEase));
       newAnim.AppendCallback(() => {
         animationSetter.Backgrounds[(int)BackgroundId].localScale = Vector3.one;
       });

@@ -12,8 +12,8 @@ namespace IdleRocket {
     protected override Sequence playAnim() {
       Sequence newAnim = DOTween.Sequence();
       newAnim
-        .Insert(Delay, animationSetter.ScaleRoot.DOScale(Scale, Duration))
-        .SetEase(AnimEase);
+        .Insert(Delay, animationSetter.ScaleRoot.DOScale(Scale, Duration)
+        .SetEase(AnimEase));
       return newAnim;
     }
   } // class

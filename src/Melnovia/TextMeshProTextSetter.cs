@@ -99,6 +99,8 @@ namespace Melnovia {
 					                        Target.text = targetText; 
 					                        killSequence();
 				                        });
+			} else {
+				Target.text = string.Empty;
 			}
 		}
 

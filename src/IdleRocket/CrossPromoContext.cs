@@ -143,7 +143,7 @@ namespace IdleRocket
         /// </summary>
         private void consumeAndClosePromo()
         {
-            Melnovia.MelnoviaMain.Instance.DataManager.ConsumePromo(promotedGame);
+            Melnovia.MelnoviaMain.Instance.DataManager.ConsumePromo(promotedGame, true);
             CrossPromoAvailable = ShowCrossPromoPopup = false;
             parentContext.ClosePopup();
         }

@@ -178,7 +178,7 @@ namespace UnbiasedTimeManager
             string dateTimeString = request.GetResponseHeader("Date");
             bool isError = request.isNetworkError || string.IsNullOrEmpty(dateTimeString);
             // Seconds since 1970 from the header. Zero doubles as the failure marker.
-            ulong newNetorkTime = isError ? 0 : (ulong)(DateTime.Parse(dateTimeString).Subtract(new DateTime(1970, 1, 1))).TotalSeconds;
+            ulong newNetorkTime = isError ? 0 : (ulong)(DateTime.Parse(dateTimeString, null, System.Globalization.DateTimeStyles.AdjustToUniversal).Subtract(new DateTime(1970, 1, 1))).TotalSeconds;
             if (newNetorkTime == 0)
             {
                 failed = true;

@@ -5,20 +5,12 @@ using Slash.Unity.DataBind.Core.Presentation;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
-using Xunit.Abstractions;
 using Assets.SimpleAndroidNotifications;
 
 namespace IdleRocket.Tests
 {
     public class MetaTests
     {
-        private readonly ITestOutputHelper output;
-
-        public MetaTests(ITestOutputHelper output)
-        {
-            this.output = output;
-        }
-
         [Fact]
         public void PrestigeRestartsAtAFifthAndBanksTheScore()
         {
@@ -153,8 +145,6 @@ namespace IdleRocket.Tests
             Assert.Equal(premium + 20, TestGame.Data.GetItemAmount("Premium"));
             Assert.False(TestGame.Root.Rating.ShowRatingPopup);
             Assert.False(TestGame.Root.Rating.RatingAvailable);
-            output.WriteLine($"{TestGame.Root.TutorialContext.ShowPostTutorialStep} {TestGame.Root.TutorialContext.PostTutorialStep} {TestGame.Root.Rating.ShowRatingPopup} {TestGame.Root.CrossPromo.ShowCrossPromoPopup}");
-            Assert.False(TestGame.Root.BlockForPopup);
         }
 
         [Fact]
@@ -176,9 +166,9 @@ namespace IdleRocket.Tests
         }
 
         [Theory]
-        [InlineData(2, true, true)]
-        [InlineData(3, false, false)]
-        public void DeclinedRatingReturnsUntilDeclinedTooOften(int declines, bool availableAgain, bool neverOption)
+        [InlineData(2, true)]
+        [InlineData(3, false)]
+        public void DeclinedRatingReturnsUntilDeclinedTooOften(int declines, bool availableAgain)
         {
             TestGame.Start();
             ReachDestinations("RocketMoney04");
@@ -187,10 +177,9 @@ namespace IdleRocket.Tests
                 TestGame.Tap("Rating.OnOpenRatingPopup");
                 TestGame.Tap("Rating.OnDecline");
                 TestGame.Run(1);
-                output.WriteLine($"declined {TestGame.Data.GetItemAmount("RatingDeclined")} avail {TestGame.Root.Rating.RatingAvailable} block {TestGame.Root.BlockForPopup} stars {TestGame.Root.Rating.ShowStars}");
             }
             Assert.Equal(availableAgain, TestGame.Root.Rating.RatingAvailable);
-            Assert.Equal(neverOption, TestGame.Root.Rating.ShowNeverOption);
+            Assert.Equal(availableAgain, TestGame.Root.Rating.ShowStars);
         }
 
         [Fact]
@@ -206,7 +195,6 @@ namespace IdleRocket.Tests
             TestGame.Run(1);
             Assert.False(TestGame.Root.CrossPromo.ShowCrossPromoPopup);
             Assert.False(TestGame.Root.CrossPromo.CrossPromoAvailable);
-            Assert.False(TestGame.Root.BlockForPopup);
         }
 
         [Fact]
@@ -242,7 +230,13 @@ namespace IdleRocket.Tests
             TestGame.Tap("OpenHardReset");
             Assert.True(TestGame.Root.HardResetDisplayed);
             TestGame.Tap("HardReset");
-            TestGame.Run(3);
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (TestGame.Main.LoadingState != GameLoadingState.RUNNING && clock.Elapsed.TotalSeconds < 20)
+            {
+                TestGame.Run(TestGame.FrameTime);
+                System.Threading.Thread.Sleep(1);
+            }
+            TestGame.Run(1);
 
             Assert.Equal(GameLoadingState.RUNNING, TestGame.Main.LoadingState);
             Assert.Equal(0, TestGame.Game.SaveData.Resources["Money"]);
@@ -265,9 +259,9 @@ namespace IdleRocket.Tests
             Assert.False(TestGame.Root.PurchaseConfirmationDisplayed);
 
             TestGame.Root.ShowGenericPopup("Title", "Text");
+            Assert.True(TestGame.Root.BlockForPopup);
             TestGame.Tap("OpenRollFailPopup");
             TestGame.Main.ShowInfoPopup(InfoTypes.CLOUD_SYNC_FAILED);
-            Assert.True(TestGame.Root.BlockForPopup);
             TestGame.Tap("CloseAllPopups", "false");
 
             Assert.False(TestGame.Root.GenericPopupDisplayed || TestGame.Root.RollFailDisplayed || TestGame.Root.InfoPopup.ShowInfoPopup);

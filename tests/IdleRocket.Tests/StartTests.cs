@@ -174,6 +174,34 @@ namespace IdleRocket.Tests
         }
 
         [Fact]
+        public void DeviceTimeZoneChangeIsNoTimeAway()
+        {
+            var zone = Environment.GetEnvironmentVariable("TZ");
+            withTimeServer(server =>
+            {
+                try
+                {
+                    var folder = TestGame.NewFolder();
+                    Environment.SetEnvironmentVariable("TZ", "UTC");
+                    TimeZoneInfo.ClearCachedData();
+                    TestGame.Start(folder);
+                    TestGame.Tap("SelectedStructureContext.OnClicked");
+                    pauseSave();
+
+                    Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
+                    TimeZoneInfo.ClearCachedData();
+                    TestGame.Start(folder);
+                    Assert.False(TestGame.Root.ShowOfflineProgress);
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("TZ", zone);
+                    TimeZoneInfo.ClearCachedData();
+                }
+            });
+        }
+
+        [Fact]
         public void TapsSpeedUpTheFlightUpToTheCap()
         {
             TestGame.Start();

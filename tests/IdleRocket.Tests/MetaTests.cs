@@ -47,6 +47,24 @@ namespace IdleRocket.Tests
         }
 
         [Fact]
+        public void PrestigeUnlocksPastItsGoalAndRestartsFarFromTheFarthestDestination()
+        {
+            TestGame.Start();
+            var save = TestGame.Game.SaveData;
+            save.Slots[0].UnlockedDestinations.Add("RocketMoney10");
+            TestGame.Run(1);
+            Assert.False((bool)TestGame.Show("PrestigeContext.IsUnlocked"));
+
+            save.Slots[0].UnlockedDestinations.Add("RocketMoney11");
+            save.MaxRocketMoneyDestination = "RocketMoney11";
+            TestGame.Run(1);
+            Assert.True((bool)TestGame.Show("PrestigeContext.IsUnlocked"));
+            TestGame.Game.Prestige();
+
+            Assert.Equal(new[] { "RocketMoney03", "RocketScience03" }, save.Slots[0].UnlockedDestinations);
+        }
+
+        [Fact]
         public void JoinedEventEarnsEventCurrencyAndClaimPaysReachedRewards()
         {
             StartWithRunningEvent();

@@ -105,11 +105,28 @@ namespace IdleRocket.Tests
         }
 
         [Fact]
+        public void CloudSaveWithTheRemoteFlagOnReachesTheBackend()
+        {
+            TestGame.WithTimeServer(server =>
+            {
+                TestGame.Start();
+                TestGame.Run(1);
+                typeof(DataManager).GetProperty("UseCloudSave").SetValue(TestGame.Data, true);
+                bool? local = null, remote = null;
+                TestGame.Data.SaveToCloud((l, r) => { local = l; remote = r; });
+                TestGame.Run(1);
+
+                Assert.True(local);
+                Assert.True(remote);
+                var upload = Path.Combine(Application.persistentDataPath, "cloud", TestGame.Main.PlatformManager.UserId + ".dat");
+                Assert.Equal(File.ReadAllText(Path.Combine(Application.persistentDataPath, "save.dat")), File.ReadAllText(upload));
+            });
+        }
+
+        [Fact]
         public void UnbiasedTimeFollowsFramesAndTheNetworkTime()
         {
-            var server = TimeServer.Start();
-            Environment.SetEnvironmentVariable("UNBIASED_TIME_URL", server.Url);
-            try
+            TestGame.WithTimeServer(server =>
             {
                 TestGame.Start();
                 var time = UnbiasedTime.Instance;
@@ -127,12 +144,7 @@ namespace IdleRocket.Tests
                     System.Threading.Thread.Sleep(5);
                 }
                 Assert.InRange(time.timeInSeconds - start, 995, 1010);
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("UNBIASED_TIME_URL", null);
-                server.Stop();
-            }
+            });
         }
 
         [Theory]

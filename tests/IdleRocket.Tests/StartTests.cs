@@ -25,24 +25,6 @@ namespace IdleRocket.Tests
         }
 
         /// <summary>
-        /// Runs the body with the game clock on a loopback time server.
-        /// </summary>
-        private static void withTimeServer(Action<TimeServer> body)
-        {
-            var server = TimeServer.Start();
-            Environment.SetEnvironmentVariable("UNBIASED_TIME_URL", server.Url);
-            try
-            {
-                body(server);
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("UNBIASED_TIME_URL", null);
-                server.Stop();
-            }
-        }
-
-        /// <summary>
         /// Pause after more than a second of play, which writes the local save.
         /// </summary>
         private static void pauseSave()
@@ -133,7 +115,7 @@ namespace IdleRocket.Tests
         [Fact]
         public void StartAfterAnHourAwayShowsTheOfflineEarningsAndPaysThemOnce()
         {
-            withTimeServer(server =>
+            TestGame.WithTimeServer(server =>
             {
                 var folder = TestGame.NewFolder();
                 TestGame.Start(folder);
@@ -159,7 +141,7 @@ namespace IdleRocket.Tests
         [Fact]
         public void ShortTimeAwayPaysDirectlyWithoutThePopup()
         {
-            withTimeServer(server =>
+            TestGame.WithTimeServer(server =>
             {
                 var folder = TestGame.NewFolder();
                 TestGame.Start(folder);
@@ -177,7 +159,7 @@ namespace IdleRocket.Tests
         public void DeviceTimeZoneChangeIsNoTimeAway()
         {
             var zone = Environment.GetEnvironmentVariable("TZ");
-            withTimeServer(server =>
+            TestGame.WithTimeServer(server =>
             {
                 try
                 {

@@ -70,6 +70,24 @@ namespace IdleRocket.Tests
             }
         }
 
+        /// <summary>
+        /// Runs the body with the game clock pointed at a loopback time server.
+        /// </summary>
+        public static void WithTimeServer(Action<TimeServerStub.TimeServer> body)
+        {
+            var server = TimeServerStub.TimeServer.Start();
+            Environment.SetEnvironmentVariable("UNBIASED_TIME_URL", server.Url);
+            try
+            {
+                body(server);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("UNBIASED_TIME_URL", null);
+                server.Stop();
+            }
+        }
+
         public static void Tap(string path, params string[] args)
         {
             Root.InvokeMethod(path, args);

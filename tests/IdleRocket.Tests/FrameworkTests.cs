@@ -104,6 +104,39 @@ namespace IdleRocket.Tests
             Assert.Equal(30, constants.GetRemoteDouble("SupernovaTimeReduced", true, false));
         }
 
+        /// <summary>
+        /// Moves the time server 1000 s ahead and runs frames until the clock has fetched it.
+        /// </summary>
+        private static void jumpNetworkTime(TimeServer server, double start)
+        {
+            server.Offset = TimeSpan.FromSeconds(1000);
+            UnbiasedTime.Instance.GetTime();
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (UnbiasedTime.Instance.timeInSeconds - start < 900 && clock.Elapsed.TotalSeconds < 5)
+            {
+                EngineLoop.Frame(0.01f);
+                System.Threading.Thread.Sleep(5);
+            }
+        }
+
+        [Fact]
+        public void UnbiasedTimeRunsFromItsFileAfterARestartWithoutTheServer()
+        {
+            var folder = TestGame.NewFolder();
+            double before = 0;
+            TestGame.WithTimeServer(server =>
+            {
+                TestGame.Start(folder);
+                jumpNetworkTime(server, 0);
+                before = UnbiasedTime.Instance.timeInSeconds;
+                Assert.True(before > 900);
+            });
+
+            TestGame.Start(folder);
+            Assert.True(UnbiasedTime.Instance.failed);
+            Assert.InRange(UnbiasedTime.Instance.timeInSeconds, before - 3, before + 30);
+        }
+
         [Fact]
         public void CloudSaveWithTheRemoteFlagOnReachesTheBackend()
         {
@@ -135,14 +168,7 @@ namespace IdleRocket.Tests
                 TestGame.Run(5, 0.5f);
                 Assert.InRange(time.timeInSeconds - start, 4.9, 5.6);
 
-                server.Offset = TimeSpan.FromSeconds(1000);
-                time.GetTime();
-                var clock = System.Diagnostics.Stopwatch.StartNew();
-                while (time.timeInSeconds - start < 900 && clock.Elapsed.TotalSeconds < 5)
-                {
-                    EngineLoop.Frame(0.01f);
-                    System.Threading.Thread.Sleep(5);
-                }
+                jumpNetworkTime(server, start);
                 Assert.InRange(time.timeInSeconds - start, 995, 1010);
             });
         }

@@ -238,17 +238,16 @@ namespace IdleRocket
             }
 
             /// <summary>
-            /// Always opens the first existing auth method, not this entry's AuthMethod. That index
-            /// throws if no method exists.
+            /// Opens this entry's AuthMethod.
             /// </summary>
             public void OpenSocialAchievements()
             {
-                MelnoviaMain.Instance.PlatformManager.OnAchievements(MelnoviaMain.Instance.PlatformManager.ExistingAuthMethods[0]);
+                MelnoviaMain.Instance.PlatformManager.OnAchievements(AuthMethod);
             }
 
             public void OpenSocialLeaderboards()
             {
-                MelnoviaMain.Instance.PlatformManager.OnLeaderboards(MelnoviaMain.Instance.PlatformManager.ExistingAuthMethods[0]);
+                MelnoviaMain.Instance.PlatformManager.OnLeaderboards(AuthMethod);
             }
         }
     }

@@ -107,12 +107,12 @@ namespace IdleRocket {
 		}
 
 		/// <summary>
-		/// Closes the overview, then goes to the inventory if LootToken1 pods are held, or to the
-		/// pod shop if not.
+		/// Closes the overview, then goes to the inventory if LootToken1 or LootTokenTutorial pods
+		/// are held, or to the pod shop if not.
 		/// </summary>
 		public void ToggleBoxOpening() {
 			this.parentContext.ToggleCharacterOverview();
-			if(MelnoviaMain.Instance.DataManager.GetItemAmount("LootToken1", 0, 0) > 0) {
+			if(MelnoviaMain.Instance.DataManager.GetItemAmount("LootToken1", 0, 0) + MelnoviaMain.Instance.DataManager.GetItemAmount("LootTokenTutorial", 0, 0) > 0) {
 				this.parentContext.ToggleInventory();
 			} else {
 				this.parentContext.ToggleItemShop("Pods");

@@ -221,7 +221,7 @@ namespace IdleRocket
             }
 
             // Prestige Score was calulated incorrect in the latest patch. 
-            if (int.Parse(versionParts[0]) <= 1 && int.Parse(versionParts[1]) <= 1 && int.Parse(versionParts[2]) <= 2)
+            if (new System.Version(string.Join(".", versionParts)) <= new System.Version(1, 1, 2))
             {
                 SaveData.MaxPrestigeScore = SaveData.MaxPrestigeScore * 25000 / 7500;
             }

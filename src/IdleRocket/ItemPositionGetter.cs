@@ -24,9 +24,9 @@ namespace IdleRocket
         {
             if (newValue)
             {
-                // A tooltip named SkillToolTip is used as it is; any other tooltip is swapped for
-                // ItemTooltip, and the screen size is read again.
-                if (Tooltip == null || Tooltip.name != "SkillToolTip")
+                // A tooltip named ItemTooltip is used as it is; any other tooltip is swapped for
+                // it, and the screen size is read again.
+                if (Tooltip == null || Tooltip.name != "ItemTooltip")
                 {
                     FillTooltipInfo();
                 }

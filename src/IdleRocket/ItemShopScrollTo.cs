@@ -38,7 +38,7 @@ namespace IdleRocket
 
                     break;
                 default:
-                    ContentPanel.anchoredPosition = new Vector2(0.5f, 1f);
+                    ScrollRect.normalizedPosition = new Vector2(0.5f, 1f);
                     break;
             }
 

@@ -32,7 +32,7 @@ namespace IdleRocket
         {
             if (newValue)
             {
-                if (Tooltip == null || Tooltip.name != "SkillToolTip")
+                if (Tooltip == null || Tooltip.name != "SkillTooltip")
                     FillTooltipInfo();
 
                 var pos = transform.position;

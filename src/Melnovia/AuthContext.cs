@@ -21,19 +21,19 @@ namespace Melnovia
         public string AuthMethod
         {
             get { return this.authMethodProperty.Value; }
-            private set { this.authMethodProperty.Value = value; }
+            set { this.authMethodProperty.Value = value; }
         }
 
         public bool SignedIn
         {
             get { return this.signedInProperty.Value; }
-            private set { this.signedInProperty.Value = value; }
+            set { this.signedInProperty.Value = value; }
         }
 
         public string SignInIcon
         {
             get { return this.signInIconProperty.Value; }
-            private set { this.signInIconProperty.Value = value; }
+            set { this.signInIconProperty.Value = value; }
         }
 
         public void Update()

@@ -940,6 +940,7 @@ namespace Melnovia {
             // UseCloudSave goes back to the provider's default, so Update can read it again from
             // remote config.
             UseCloudSave = remoteDataProvider.UseCloudSave;
+            useCloudSaveRead = false;
         }
 
         /// <summary>

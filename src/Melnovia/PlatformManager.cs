@@ -7,15 +7,10 @@ namespace Melnovia
     /// <summary>
     /// Facade over sign-in, purchases and ads. Sign-in goes to the MobileAuthProvider it adds.
     /// The ads and billing parts are plain stand-ins: no ad is ever available, and every purchase
-    /// answers unpaid (client false, server false) unless a test sets TestPurchase.
+    /// answers unpaid (client false, server false).
     /// </summary>
     public class PlatformManager : MonoBehaviour
     {
-        /// <summary>
-        /// Test hook: when set, Purchase hands the product id and callback to it. The game never sets it.
-        /// </summary>
-        public static Action<string, Action<bool, bool, string>> TestPurchase;
-
         MobileAuthProvider authProvider;
 
         public void Awake()
@@ -72,11 +67,6 @@ namespace Melnovia
 
         public void Purchase(string productId, Action<bool, bool, string> done)
         {
-            if (TestPurchase != null)
-            {
-                TestPurchase(productId, done);
-                return;
-            }
             Debug.Log("Purchase " + productId + ": no billing, unpaid");
             done(false, false, "Billing not available");
         }

@@ -20,7 +20,6 @@ namespace Amazon {
 
 	public static class AWSConfigs {
 		public enum HttpClientOption {
-			UnityWWW,
 			UnityWebRequest
 		}
 
@@ -38,10 +37,7 @@ namespace Amazon {
 }
 
 namespace Amazon.Runtime {
-	public abstract class AWSCredentials {
-	}
-
-	public abstract class RefreshingAWSCredentials : AWSCredentials {
+	public abstract class RefreshingAWSCredentials {
 		/// <summary>No credentials are ever fetched, so none are cached.</summary>
 		public virtual void ClearCredentials() {
 		}
@@ -51,7 +47,6 @@ namespace Amazon.Runtime {
 namespace Amazon.CognitoIdentity {
 	public class AmazonCognitoIdentityResult<T> {
 		public T Response { get; internal set; }
-		public Exception Exception { get; internal set; }
 	}
 
 	public delegate void AmazonCognitoIdentityCallback<T>(AmazonCognitoIdentityResult<T> result);
@@ -117,8 +112,6 @@ namespace Amazon.CognitoSync.SyncManager {
 	}
 
 	public class Record {
-		public string Key { get; internal set; }
-		public string Value { get; internal set; }
 		public DateTime? LastModifiedDate { get; internal set; }
 	}
 

@@ -32,7 +32,7 @@ namespace DG.Tweening {
 			this.killed = true;
 		}
 
-		public void Goto(float to, bool andPlay = false) {
+		public void Goto(float to) {
 		}
 
 		public Tween Play() {
@@ -117,24 +117,24 @@ namespace DG.Tweening {
 			return target.DOScale(new Vector3(endValue, endValue, endValue), duration);
 		}
 
-		public static Tweener DOMove(this Transform target, Vector3 endValue, float duration, bool snapping = false) {
+		public static Tweener DOMove(this Transform target, Vector3 endValue, float duration) {
 			target.position = endValue;
 			return new Tweener();
 		}
 
-		public static Tweener DOMoveY(this Transform target, float endValue, float duration, bool snapping = false) {
+		public static Tweener DOMoveY(this Transform target, float endValue, float duration) {
 			Vector3 p = target.position;
 			p.y = endValue;
 			target.position = p;
 			return new Tweener();
 		}
 
-		public static Tweener DOLocalMove(this Transform target, Vector3 endValue, float duration, bool snapping = false) {
+		public static Tweener DOLocalMove(this Transform target, Vector3 endValue, float duration) {
 			target.localPosition = endValue;
 			return new Tweener();
 		}
 
-		public static Tweener DOLocalMoveY(this Transform target, float endValue, float duration, bool snapping = false) {
+		public static Tweener DOLocalMoveY(this Transform target, float endValue, float duration) {
 			Vector3 p = target.localPosition;
 			p.y = endValue;
 			target.localPosition = p;

@@ -19,7 +19,7 @@ namespace Lean {
 			}
 		}
 
-		public string CurrentLanguage { get; set; }
+		public string CurrentLanguage { get; private set; }
 		public List<string> Languages { get; private set; }
 
 		private LeanLocalization() {

@@ -17,10 +17,6 @@ namespace Assets.SimpleAndroidNotifications {
 	public class NotificationParams {
 		public int Id;
 		public TimeSpan Delay;
-		public string Title;
-		public string Message;
-		public Color SmallIconColor;
-		public NotificationIcon SmallIcon;
 	}
 
 	public static class NotificationManager {
@@ -28,7 +24,7 @@ namespace Assets.SimpleAndroidNotifications {
 		public static readonly List<NotificationParams> Scheduled = new List<NotificationParams>();
 
 		public static int SendWithAppIcon(int id, TimeSpan delay, string title, string message, Color smallIconColor, NotificationIcon smallIcon) {
-			Scheduled.Add(new NotificationParams { Id = id, Delay = delay, Title = title, Message = message, SmallIconColor = smallIconColor, SmallIcon = smallIcon });
+			Scheduled.Add(new NotificationParams { Id = id, Delay = delay });
 			Debug.Log("Notification " + id + " in " + delay + ": " + title + " / " + message);
 			return id;
 		}

@@ -5,11 +5,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 namespace TMPro {
-	[System.Flags]
 	public enum FontStyles {
-		Normal = 0,
-		Bold = 1,
-		Italic = 2
+		Normal
 	}
 
 	public class TMP_FontAsset : Object {

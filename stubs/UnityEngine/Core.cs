@@ -73,7 +73,6 @@ namespace UnityEngine {
 		public override string name { get { return this.go.name; } set { this.go.name = value; } }
 
 		public T GetComponent<T>() { return this.go.GetComponent<T>(); }
-		public Component GetComponent(Type type) { return this.go.GetComponent(type); }
 		public T GetComponentInChildren<T>() { return this.go.GetComponentInChildren<T>(); }
 		public T GetComponentInChildren<T>(bool includeInactive) { return this.go.GetComponentInChildren<T>(includeInactive); }
 		public T GetComponentInParent<T>() { return this.go.GetComponentInParent<T>(); }
@@ -130,7 +129,6 @@ namespace UnityEngine {
 		}
 
 		public Transform transform { get { return this.transformValue; } }
-		public GameObject gameObject { get { return this; } }
 		public bool activeSelf { get { return this.activeSelfValue; } }
 
 		public bool activeInHierarchy {
@@ -229,13 +227,9 @@ namespace UnityEngine {
 		}
 
 		public T[] GetComponentsInParent<T>() {
-			return this.GetComponentsInParent<T>(false);
-		}
-
-		public T[] GetComponentsInParent<T>(bool includeInactive) {
 			List<T> result = new List<T>();
 			for (Transform t = this.transformValue; t != null; t = t.parent) {
-				if (includeInactive || t.gameObject.activeInHierarchy) result.AddRange(t.gameObject.GetComponents<T>());
+				if (t.gameObject.activeInHierarchy) result.AddRange(t.gameObject.GetComponents<T>());
 			}
 			return result.ToArray();
 		}
@@ -361,10 +355,6 @@ namespace UnityEngine {
 			return this.children[index];
 		}
 
-		public int GetSiblingIndex() {
-			return this.parentValue == null ? 0 : this.parentValue.children.IndexOf(this);
-		}
-
 		public void SetSiblingIndex(int index) {
 			if (this.parentValue == null) return;
 			List<Transform> list = this.parentValue.children;
@@ -399,7 +389,6 @@ namespace UnityEngine {
 
 		public Quaternion rotation {
 			get { return Quaternion.Euler(this.eulerAngles); }
-			set { this.eulerAngles = value.eulerAngles; }
 		}
 
 		public Vector3 InverseTransformPoint(Vector3 point) {
@@ -426,15 +415,12 @@ namespace UnityEngine {
 
 	[AttributeUsage(AttributeTargets.Field | AttributeTargets.Property | AttributeTargets.Class)]
 	public class TooltipAttribute : Attribute {
-		public readonly string tooltip;
-		public TooltipAttribute(string tooltip) { this.tooltip = tooltip; }
+		public TooltipAttribute(string tooltip) { }
 	}
 
 	[AttributeUsage(AttributeTargets.Field)]
 	public class RangeAttribute : Attribute {
-		public readonly float min;
-		public readonly float max;
-		public RangeAttribute(float min, float max) { this.min = min; this.max = max; }
+		public RangeAttribute(float min, float max) { }
 	}
 
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]

@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine's math types: Vector2, Vector3, Quaternion (Euler angles only), Color,
 // ColorUtility, Rect, Mathf, Random and AnimationCurve, with the members the code calls.
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 
@@ -14,12 +13,7 @@ namespace UnityEngine {
 
 		public static Vector2 one { get { return new Vector2(1, 1); } }
 
-		public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
 		public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
-		public static Vector2 operator -(Vector2 a) { return new Vector2(-a.x, -a.y); }
-		public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
-		public static Vector2 operator *(float d, Vector2 a) { return new Vector2(a.x * d, a.y * d); }
-		public static Vector2 operator /(Vector2 a, float d) { return new Vector2(a.x / d, a.y / d); }
 		public static bool operator ==(Vector2 a, Vector2 b) { return a.x == b.x && a.y == b.y; }
 		public static bool operator !=(Vector2 a, Vector2 b) { return !(a == b); }
 		public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y, 0); }
@@ -43,10 +37,7 @@ namespace UnityEngine {
 
 		public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
 		public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
-		public static Vector3 operator -(Vector3 a) { return new Vector3(-a.x, -a.y, -a.z); }
 		public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
-		public static Vector3 operator *(float d, Vector3 a) { return new Vector3(a.x * d, a.y * d, a.z * d); }
-		public static Vector3 operator /(Vector3 a, float d) { return new Vector3(a.x / d, a.y / d, a.z / d); }
 		public static bool operator ==(Vector3 a, Vector3 b) { return a.x == b.x && a.y == b.y && a.z == b.z; }
 		public static bool operator !=(Vector3 a, Vector3 b) { return !(a == b); }
 
@@ -70,7 +61,7 @@ namespace UnityEngine {
 
 		public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
 
-		public Vector2 size { get { return new Vector2(this.width, this.height); } set { this.width = value.x; this.height = value.y; } }
+		public Vector2 size { get { return new Vector2(this.width, this.height); } }
 	}
 
 	public struct Color {
@@ -102,17 +93,11 @@ namespace UnityEngine {
 	}
 
 	public static class ColorUtility {
-		private static readonly Dictionary<string, Color> names = new Dictionary<string, Color>(StringComparer.OrdinalIgnoreCase) {
-			{ "red", Color.red }, { "green", Color.green }, { "blue", new Color(0, 0, 1) }, { "white", Color.white },
-			{ "black", Color.black }, { "yellow", new Color(1, 1, 0) }, { "grey", new Color(0.5f, 0.5f, 0.5f) },
-			{ "clear", Color.clear },
-		};
-
-		/// <summary>Parses #RGB, #RGBA, #RRGGBB, #RRGGBBAA and a few colour names.</summary>
+		/// <summary>Parses #RGB, #RGBA, #RRGGBB and #RRGGBBAA (the data names no colour by its name).</summary>
 		public static bool TryParseHtmlString(string htmlString, out Color color) {
 			color = new Color(1, 1, 1, 1);
 			if (string.IsNullOrEmpty(htmlString)) return false;
-			if (htmlString[0] != '#') return names.TryGetValue(htmlString, out color);
+			if (htmlString[0] != '#') return false;
 			string hex = htmlString.Substring(1);
 			if (hex.Length == 3 || hex.Length == 4) hex = string.Concat(hex.Select(ch => new string(ch, 2)));
 			if (hex.Length != 6 && hex.Length != 8) return false;
@@ -133,7 +118,6 @@ namespace UnityEngine {
 		public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
 		public static float Log(float f, float p) { return (float)Math.Log(f, p); }
 		public static float Max(float a, float b) { return a > b ? a : b; }
-		public static float Min(float a, float b) { return a < b ? a : b; }
 		public static float Min(params float[] values) { return values.Length == 0 ? 0 : values.Min(); }
 		public static float Sin(float f) { return (float)Math.Sin(f); }
 		public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
@@ -149,30 +133,9 @@ namespace UnityEngine {
 		public static int Range(int min, int max) { return max <= min ? min : rng.Next(min, max); }
 	}
 
-	public struct Keyframe {
-		public float time;
-		public float value;
-		public Keyframe(float time, float value) { this.time = time; this.value = value; }
-	}
-
-	/// <summary>Linear between its keys; with no keys, returns the time it is given.</summary>
+	/// <summary>No scene data ships to give a curve its keys, so every curve is the line from (0, 0) to (1, 1):
+	/// it returns the time it is given.</summary>
 	public class AnimationCurve {
-		public Keyframe[] keys;
-
-		public AnimationCurve(params Keyframe[] keys) { this.keys = keys ?? new Keyframe[0]; }
-
-		public float Evaluate(float time) {
-			if (this.keys.Length == 0) return time;
-			Keyframe[] k = this.keys.OrderBy(x => x.time).ToArray();
-			if (time <= k[0].time) return k[0].value;
-			for (int i = 1; i < k.Length; i++) {
-				if (time <= k[i].time) {
-					float span = k[i].time - k[i - 1].time;
-					float t = span <= 0 ? 1 : (time - k[i - 1].time) / span;
-					return k[i - 1].value + (k[i].value - k[i - 1].value) * t;
-				}
-			}
-			return k[k.Length - 1].value;
-		}
+		public float Evaluate(float time) { return time; }
 	}
 }

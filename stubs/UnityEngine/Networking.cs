@@ -9,54 +9,36 @@ using System.Threading.Tasks;
 
 namespace UnityEngine.Networking {
 	public class UnityWebRequestAsyncOperation : AsyncOperation {
-		public UnityWebRequest webRequest { get; internal set; }
 	}
 
-	public class DownloadHandler {
-		public string text { get; internal set; }
-	}
-
-	public class UnityWebRequest : IDisposable {
+	public class UnityWebRequest {
 		private static readonly HttpClient client = new HttpClient(new SocketsHttpHandler { UseCookies = false });
 		private readonly Dictionary<string, string> headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-		private volatile bool done;
+		private readonly string url;
 
-		public string url { get; set; }
-		public string method { get; set; } = "GET";
 		/// <summary>Seconds; 0 means none.</summary>
 		public int timeout { get; set; }
-		public long responseCode { get; private set; }
-		public string error { get; private set; }
 		public bool isNetworkError { get; private set; }
-		public bool isHttpError { get { return this.responseCode >= 400; } }
-		public bool isDone { get { return this.done; } }
-		public DownloadHandler downloadHandler { get; } = new DownloadHandler();
 
-		public UnityWebRequest(string url) { this.url = url; }
+		private UnityWebRequest(string url) { this.url = url; }
 
 		public static UnityWebRequest Get(string uri) {
 			return new UnityWebRequest(uri);
 		}
 
 		public UnityWebRequestAsyncOperation SendWebRequest() {
-			UnityWebRequestAsyncOperation op = new UnityWebRequestAsyncOperation { webRequest = this };
+			UnityWebRequestAsyncOperation op = new UnityWebRequestAsyncOperation();
 			Task.Run(async () => {
 				try {
 					using (CancellationTokenSource cts = this.timeout > 0 ? new CancellationTokenSource(TimeSpan.FromSeconds(this.timeout)) : new CancellationTokenSource())
-					using (HttpRequestMessage message = new HttpRequestMessage(new HttpMethod(this.method), this.url))
-					using (HttpResponseMessage response = await client.SendAsync(message, cts.Token)) {
+					using (HttpResponseMessage response = await client.GetAsync(this.url, cts.Token)) {
 						foreach (var h in response.Headers.NonValidated.Concat(response.Content.Headers.NonValidated)) {
 							this.headers[h.Key] = string.Join(", ", h.Value);
 						}
-						this.downloadHandler.text = await response.Content.ReadAsStringAsync(cts.Token);
-						this.responseCode = (long)response.StatusCode;
-						if (this.isHttpError) this.error = "HTTP/1.1 " + this.responseCode + " " + response.ReasonPhrase;
 					}
-				} catch (Exception e) {
+				} catch (Exception) {
 					this.isNetworkError = true;
-					this.error = e is OperationCanceledException ? "Request timeout" : e.Message;
 				}
-				this.done = true;
 				op.isDone = true;
 			});
 			return op;
@@ -66,7 +48,5 @@ namespace UnityEngine.Networking {
 		public string GetResponseHeader(string name) {
 			return this.headers.TryGetValue(name, out string v) ? v : null;
 		}
-
-		public void Dispose() { }
 	}
 }

@@ -61,13 +61,11 @@ namespace UnityEngine {
 
 		public static bool HasKey(string key) { return Values.ContainsKey(key); }
 
-		public static string GetString(string key) { return GetString(key, ""); }
-		public static string GetString(string key, string defaultValue) { return Values.TryGetValue(key, out string v) ? v : defaultValue; }
+		public static string GetString(string key) { return Values.TryGetValue(key, out string v) ? v : ""; }
 		public static void SetString(string key, string value) { Values[key] = value; Save(); }
 
-		public static float GetFloat(string key) { return GetFloat(key, 0); }
-		public static float GetFloat(string key, float defaultValue) {
-			return Values.TryGetValue(key, out string v) && float.TryParse(v, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float f) ? f : defaultValue;
+		public static float GetFloat(string key) {
+			return Values.TryGetValue(key, out string v) && float.TryParse(v, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float f) ? f : 0;
 		}
 		public static void SetFloat(string key, float value) { Values[key] = value.ToString("R", System.Globalization.CultureInfo.InvariantCulture); Save(); }
 
@@ -83,7 +81,7 @@ namespace UnityEngine {
 			return Load(path, typeof(T)) as T;
 		}
 
-		public static Object Load(string path, Type type) {
+		private static Object Load(string path, Type type) {
 			if (type == typeof(TextAsset)) {
 				string dir = Path.Combine(Path.GetDirectoryName(typeof(Resources).Assembly.Location), "Resources");
 				foreach (string ext in textExtensions) {
@@ -93,9 +91,7 @@ namespace UnityEngine {
 				return null;
 			}
 			if (type == typeof(Sprite)) return new Sprite { name = Path.GetFileName(path) };
-			if (type == typeof(Texture) || type == typeof(Texture2D)) return new Texture2D(64, 64) { name = Path.GetFileName(path) };
 			if (type == typeof(AudioClip)) return new AudioClip { name = Path.GetFileName(path) };
-			if (type == typeof(Material)) return new Material { name = Path.GetFileName(path) };
 			return null;
 		}
 	}
@@ -114,7 +110,6 @@ namespace UnityEngine {
 	}
 
 	public enum KeyCode {
-		None,
 		Escape,
 		Plus,
 		Minus,
@@ -165,7 +160,6 @@ namespace UnityEngine {
 
 	public class TextAsset : Object {
 		private readonly string textValue;
-		public TextAsset() : this("") { }
 		public TextAsset(string text) { this.textValue = text; }
 		public string text { get { return this.textValue; } }
 	}
@@ -189,8 +183,6 @@ namespace UnityEngine {
 		public void SetFloat(string property, float value) { this.floats[property] = value; }
 		public float GetFloat(string property) { return this.floats.TryGetValue(property, out float v) ? v : 0; }
 	}
-
-
 
 	public class AudioSource : Behaviour {
 		public AudioClip clip { get; set; }

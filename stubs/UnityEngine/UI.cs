@@ -24,21 +24,14 @@ namespace UnityEngine.EventSystems {
 		protected virtual void OnDisable() { }
 	}
 
-	public interface IEventSystemHandler {
-	}
-
-	public interface IPointerClickHandler : IEventSystemHandler {
+	public interface IPointerClickHandler {
 		void OnPointerClick(PointerEventData eventData);
 	}
 
-	public class BaseEventData {
-	}
-
-	public class PointerEventData : BaseEventData {
+	public class PointerEventData {
 		public enum InputButton {
 			Left = 0,
 			Right = 1,
-			Middle = 2,
 		}
 
 		public InputButton button { get; set; }
@@ -92,7 +85,6 @@ namespace UnityEngine.UI {
 	}
 
 	public class ScrollRect : UIBehaviour {
-		public RectTransform content;
 		public Vector2 normalizedPosition { get; set; }
 	}
 

@@ -6,15 +6,13 @@ namespace Slash.Unity.DataBind.Core.Data
     using System.Collections.Generic;
 
     /// <summary>
-    ///   A list that tells its listeners when items are added, inserted, removed or cleared.
+    ///   A list that tells its listeners when items are added, removed or cleared.
     /// </summary>
     public abstract class Collection : IEnumerable
     {
         public event Action ClearedItems;
 
         public event Action<object> ItemAdded;
-
-        public event Action<object, int> ItemInserted;
 
         public event Action<object> ItemRemoved;
 
@@ -40,14 +38,6 @@ namespace Slash.Unity.DataBind.Core.Data
             if (this.ItemAdded != null)
             {
                 this.ItemAdded(item);
-            }
-        }
-
-        protected void OnItemInserted(object item, int index)
-        {
-            if (this.ItemInserted != null)
-            {
-                this.ItemInserted(item, index);
             }
         }
 
@@ -88,12 +78,6 @@ namespace Slash.Unity.DataBind.Core.Data
         {
             this.items.Add(item);
             this.OnItemAdded(item);
-        }
-
-        public void Insert(int index, T item)
-        {
-            this.items.Insert(index, item);
-            this.OnItemInserted(item, index);
         }
 
         public bool Remove(T item)

@@ -167,23 +167,16 @@ namespace Slash.Unity.DataBind.Core.Presentation
                 else if (listen)
                 {
                     collection.ItemAdded += this.OnSourceChanged;
-                    collection.ItemInserted += this.OnItemInserted;
                     collection.ItemRemoved += this.OnSourceChanged;
                     collection.ClearedItems += this.OnClearedItems;
                 }
                 else
                 {
                     collection.ItemAdded -= this.OnSourceChanged;
-                    collection.ItemInserted -= this.OnItemInserted;
                     collection.ItemRemoved -= this.OnSourceChanged;
                     collection.ClearedItems -= this.OnClearedItems;
                 }
             }
-        }
-
-        private void OnItemInserted(object item, int index)
-        {
-            this.OnSourceChanged(item);
         }
 
         private void OnClearedItems()

@@ -25,12 +25,6 @@ namespace Slash.Unity.DataBind.Core.Presentation
             binding.ValueChanged += this.OnBindingValueChanged;
         }
 
-        protected void RemoveBinding(DataBinding binding)
-        {
-            binding.ValueChanged -= this.OnBindingValueChanged;
-            binding.Deinit();
-        }
-
         protected void OnValueChanged(object newValue)
         {
             if (this.ValueChanged != null)

@@ -41,7 +41,6 @@ namespace Slash.Unity.DataBind.Foundation.Setters
             if (this.collection != null)
             {
                 this.collection.ItemAdded -= this.OnItemAdded;
-                this.collection.ItemInserted -= this.CreateItem;
                 this.collection.ItemRemoved -= this.RemoveItem;
                 this.collection.ClearedItems -= this.ClearItems;
             }
@@ -52,7 +51,6 @@ namespace Slash.Unity.DataBind.Foundation.Setters
                 return;
             }
             this.collection.ItemAdded += this.OnItemAdded;
-            this.collection.ItemInserted += this.CreateItem;
             this.collection.ItemRemoved += this.RemoveItem;
             this.collection.ClearedItems += this.ClearItems;
             foreach (var itemContext in this.collection)
@@ -63,20 +61,11 @@ namespace Slash.Unity.DataBind.Foundation.Setters
 
         private void OnItemAdded(object itemContext)
         {
-            this.CreateItem(itemContext, this.items.Count);
-        }
-
-        private void CreateItem(object itemContext, int index)
-        {
             var parent = this.Target != null ? this.Target.transform : this.transform;
             var itemObject = this.Prefab != null ? Object.Instantiate(this.Prefab, parent) : new GameObject("Item");
             if (this.Prefab == null)
             {
                 itemObject.transform.parent = parent;
-            }
-            if (index < this.items.Count)
-            {
-                itemObject.transform.SetSiblingIndex(this.items[index].GameObject.transform.GetSiblingIndex());
             }
             var holder = itemObject.GetComponent<ContextHolder>();
             if (holder == null)
@@ -84,7 +73,7 @@ namespace Slash.Unity.DataBind.Foundation.Setters
                 holder = itemObject.AddComponent<ContextHolder>();
             }
             holder.Context = itemContext;
-            this.items.Insert(index, new Item { Context = itemContext, GameObject = itemObject });
+            this.items.Add(new Item { Context = itemContext, GameObject = itemObject });
             this.OnAfterItemCreated(itemContext, itemObject);
         }
 

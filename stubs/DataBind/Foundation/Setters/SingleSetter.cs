@@ -59,8 +59,4 @@ namespace Slash.Unity.DataBind.Foundation.Setters
             this.OnValueChanged(value == null ? default(T) : (T)value);
         }
     }
-
-    public abstract class SingleSetter : SingleSetter<object>
-    {
-    }
 }

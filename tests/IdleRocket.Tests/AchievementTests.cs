@@ -52,11 +52,7 @@ namespace IdleRocket.Tests
         public void CrewAchievementsPayTheirRewardOnce()
         {
             TestGame.Start();
-            TestGame.Data.ExecuteTransaction("LootTokenTutorial", true, false);
-            TestGame.Tap("ToggleInventory");
-            TestGame.Run(0.1f);
-            TestGame.Tap("ItemShop.AllPodsOpen.0.OpenContainer");
-            TestGame.Run(0.2f);
+            CrewTests.OpenTutorialPod();
 
             // One character owned: CrewAmount level 1 pays CrewAmountReward1 (10 premium).
             Assert.Equal(1, TestGame.Root.AchievementOverview.CrewAmountAchievements[0].AchievementLevel);
@@ -83,11 +79,7 @@ namespace IdleRocket.Tests
             TestGame.Run(0.2f);
             Assert.Equal(3, TestGame.Game.Structures.Count);
 
-            TestGame.Data.ExecuteTransaction("LootTokenTutorial", true, false);
-            TestGame.Tap("ToggleInventory");
-            TestGame.Run(0.1f);
-            TestGame.Tap("ItemShop.AllPodsOpen.0.OpenContainer");
-            TestGame.Run(0.2f);
+            CrewTests.OpenTutorialPod();
 
             Assert.Equal(1, TestGame.Root.AchievementOverview.CrewAmountAchievements[0].AchievementLevel);
             Assert.Equal(3, TestGame.Root.AchievementOverview.ResourceAchievements[0].AchievementLevel);

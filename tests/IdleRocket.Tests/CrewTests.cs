@@ -13,7 +13,7 @@ namespace IdleRocket.Tests
         /// Grants one tutorial pod (its roll is fixed: Human02 with 10 XP, and 30 XP) and opens it
         /// from the inventory as the player does.
         /// </summary>
-        private static void OpenTutorialPod()
+        internal static void OpenTutorialPod()
         {
             TestGame.Data.ExecuteTransaction("LootTokenTutorial", true, false);
             TestGame.Tap("ToggleInventory");

@@ -1,6 +1,7 @@
 // The short example that plays the Unity engine's part: it starts the loopback time server, puts
 // IdleRocketMain on a GameObject and runs frames at 30 a second while it reads typed commands, one a
-// line, from standard input (see README.md).
+// line, from standard input (see README.md). Of the scene it keeps only the prestige effect, which the
+// screen switches on while PrestigeContext.EffectRunning is true.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -10,7 +11,9 @@ using System.Threading;
 using IdleRocket;
 using Melnovia;
 using Slash.Unity.DataBind.Core.Data;
+using Slash.Unity.DataBind.Core.Presentation;
 using UnityEngine;
+using UnityEngine.UI;
 
 public static class Program
 {
@@ -43,6 +46,8 @@ public static class Program
         }) { IsBackground = true }.Start();
 
         main = new GameObject("Main").AddComponent<IdleRocketMain>();
+        main.GameContextHolder = main.gameObject.AddComponent<ContextHolder>();
+        var prestigeEffect = newPrestigeEffect();
         var clock = Stopwatch.StartNew();
         var next = clock.Elapsed.TotalSeconds;
         var waitUntil = 0.0;
@@ -56,6 +61,8 @@ public static class Program
             next += FrameTime;
             EngineLoop.Frame(FrameTime);
             reportState();
+            var game = main.GameContext as IdleRocketGameContext;
+            prestigeEffect.SetActive(game != null && game.PrestigeContext.EffectRunning);
 
             if (clock.Elapsed.TotalSeconds < waitUntil || main.LoadingState != GameLoadingState.RUNNING)
             {
@@ -92,6 +99,9 @@ public static class Program
                     case "show":
                         Console.WriteLine(parts[1] + " = " + describe(root().GetValue(parts[1])));
                         break;
+                    case "key":
+                        Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), parts[1]));
+                        break;
                     case "pause":
                         EngineLoop.SendPause(true);
                         break;
@@ -123,6 +133,21 @@ public static class Program
         }
         timeServer.Stop();
         return 0;
+    }
+
+    /// <summary>
+    /// The scene's prestige effect, inactive until the screen shows it, bound to the main screen's
+    /// context.
+    /// </summary>
+    private static GameObject newPrestigeEffect()
+    {
+        var effect = new GameObject("PrestigeEffect");
+        effect.SetActive(false);
+        effect.AddComponent<Image>().material = new Material();
+        var animation = effect.AddComponent<PrestigeAnimation>();
+        animation.Holder = main.GameContextHolder;
+        animation.Curve = new AnimationCurve();
+        return effect;
     }
 
     private static Context root()

@@ -55,7 +55,8 @@ namespace IdleRocket
         }
 
         /// <summary>
-        /// Too little premium opens the premium store with the shortfall instead of buying.
+        /// Too little premium opens the premium store with the shortfall instead of buying. An owned
+        /// InstantEvolve stays owned: it is spent where a tier lock is ended.
         /// </summary>
         public void Confirm()
         {
@@ -75,7 +76,7 @@ namespace IdleRocket
             {
                 ((BoxContext)page).OpenContainer();
             }
-            else
+            else if (Item.Type != ItemShopItemContext.ItemType.InstantEvolve)
             {
                 MelnoviaMain.Instance.DataManager.ExecuteTransaction(definition.TransactionId, false, true);
             }

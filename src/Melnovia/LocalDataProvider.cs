@@ -12,7 +12,7 @@ namespace Melnovia
 		/// Changing this salt makes every existing save fail its hash check and fall back to the
 		/// backup.
 		/// </summary>
-		private const string HashSalt = "r7Kq2Vx9Lm4Tn8Wd";
+		private const string HashSalt = "SALT_PLACEHOLDER";
 
 		// Use this for initialization
 		public void Start()

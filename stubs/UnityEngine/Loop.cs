@@ -16,12 +16,13 @@ namespace UnityEngine {
 
 	/// <summary>The player loop. The host (or a test) calls Frame once per frame.</summary>
 	public static class EngineLoop {
-		/// <summary>Advances one frame: Time, then Start (once), FixedUpdate, Update, coroutines, LateUpdate.</summary>
+		/// <summary>Advances one frame: Time and the pressed keys, then Start (once), FixedUpdate, Update, coroutines, LateUpdate.</summary>
 		public static void Frame(float deltaTime) {
 			Time.deltaTime = deltaTime;
 			Time.time += Time.deltaTime;
 			Time.unscaledTime += deltaTime;
 			Time.frameCount++;
+			Input.NextFrame();
 			// Components added during this frame join the next one.
 			MonoBehaviour[] live = GameObject.all.ToArray().SelectMany(g => g.components).OfType<MonoBehaviour>().ToArray();
 			foreach (MonoBehaviour mb in live) {

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's platform services: Application, PlayerPrefs (a JSON file in the persistent
-// folder), Resources (text files beside this assembly, blank art), Debug (console), Screen, Input (no keys),
+// folder), Resources (text files beside this assembly, blank art), Debug (console), Screen, Input (the keys
+// the host presses),
 // Social (nobody signed in), Canvas, and the asset types (TextAsset, Sprite, Texture, Material, AudioClip,
 // AudioSource) as blank placeholders that hold their values.
 using System;
@@ -119,7 +120,19 @@ namespace UnityEngine {
 
 	public static class Input {
 		public static Vector3 mousePosition { get { return Vector3.zero; } }
-		public static bool GetKeyDown(KeyCode key) { return false; }
+		private static readonly HashSet<KeyCode> pressed = new HashSet<KeyCode>();
+		private static readonly HashSet<KeyCode> down = new HashSet<KeyCode>();
+
+		public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
+
+		/// <summary>Presses the key: GetKeyDown reports it during the next frame only.</summary>
+		public static void PressKey(KeyCode key) { pressed.Add(key); }
+
+		internal static void NextFrame() {
+			down.Clear();
+			down.UnionWith(pressed);
+			pressed.Clear();
+		}
 	}
 
 	public static class Social {

@@ -287,6 +287,23 @@ namespace IdleRocket.Tests
         }
 
         [Fact]
+        public void BackKeyClosesTheTopPopupThenQuitsOnASecondPress()
+        {
+            TestGame.Start();
+            TestGame.Root.ShowGenericPopup("Title", "Text");
+            Input.PressKey(KeyCode.Escape);
+            TestGame.Run(TestGame.FrameTime);
+            Assert.False(TestGame.Root.BlockForPopup);
+            Assert.False(Application.QuitRequested);
+
+            Input.PressKey(KeyCode.Escape);
+            TestGame.Run(1);
+            Input.PressKey(KeyCode.Escape);
+            TestGame.Run(TestGame.FrameTime);
+            Assert.True(Application.QuitRequested);
+        }
+
+        [Fact]
         public void SuspendSchedulesTheLocalNotifications()
         {
             TestGame.Start();

@@ -66,6 +66,14 @@ namespace IdleRocket.Tests
             Assert.True(amount("MoneyBoostEffect") > 3500);
             Assert.True(Convert.ToDouble(TestGame.Show("Money")) > money);
             Assert.Equal(90, amount("Premium"));
+
+            // An owned InstantEvolve is spent where a tier lock ends, not by its confirm.
+            TestGame.Tap("ToggleItemShop", "Top");
+            TestGame.Tap("ItemShop.InstantEvolvePage.Items.0.OnClick");
+            TestGame.Tap("ItemShop.Confirmation.Confirm");
+            TestGame.Tap("ItemShop.InstantEvolveInventory.Items.0.OnClick");
+            TestGame.Tap("ItemShop.Confirmation.Confirm");
+            Assert.Equal(1, amount("InstantEvolve"));
         }
 
         [Fact]

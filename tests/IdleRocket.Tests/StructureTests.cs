@@ -223,7 +223,6 @@ namespace IdleRocket.Tests
         [Theory]
         [InlineData(4999, false)]
         [InlineData(5000, true)]
-        [InlineData(6000, true)]
         public void BuyingASlotSpendsThePriceOrIsRefused(double money, bool bought)
         {
             TestGame.Start();

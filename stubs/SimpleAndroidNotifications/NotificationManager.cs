@@ -17,6 +17,8 @@ namespace Assets.SimpleAndroidNotifications {
 	public class NotificationParams {
 		public int Id;
 		public TimeSpan Delay;
+		public string Title;
+		public string Message;
 	}
 
 	public static class NotificationManager {
@@ -24,7 +26,7 @@ namespace Assets.SimpleAndroidNotifications {
 		public static readonly List<NotificationParams> Scheduled = new List<NotificationParams>();
 
 		public static int SendWithAppIcon(int id, TimeSpan delay, string title, string message, Color smallIconColor, NotificationIcon smallIcon) {
-			Scheduled.Add(new NotificationParams { Id = id, Delay = delay });
+			Scheduled.Add(new NotificationParams { Id = id, Delay = delay, Title = title, Message = message });
 			Debug.Log("Notification " + id + " in " + delay + ": " + title + " / " + message);
 			return id;
 		}

@@ -35,9 +35,11 @@ namespace IdleRocket.Tests
             var unlocks = TestGame.Root.Unlocks.Unlocks;
             Assert.Equal(2, unlocks.Count);
             Assert.True(unlocks[0].NewUnlock);
+            Assert.Equal("Maya", unlocks[0].Name);
+            Assert.Equal("Rare", unlocks[0].Rarity);
             Assert.Equal(10, unlocks[0].Amount);
             Assert.Equal(30, unlocks[1].Amount);
-            Assert.Contains(TestGame.Root.CharacterOverview.UnlockedCharacters, c => c.CharacterName == "Human02");
+            Assert.Contains(TestGame.Root.CharacterOverview.UnlockedCharacters, c => c.CharacterName == "Maya");
         }
 
         [Fact]
@@ -102,16 +104,16 @@ namespace IdleRocket.Tests
 
             TestGame.Tap("RocketHUD.AssignedCrew.0.OnCrewSelection");
             var list = TestGame.Root.RocketHUD.CrewSelection.SelectableCharacters;
-            System.Linq.Enumerable.First(list, c => c.CharacterName == "Human03").OnClick();
+            System.Linq.Enumerable.First(list, c => c.CharacterName == "Leo").OnClick();
             TestGame.Run(0.2f);
             Assert.Equal(2, TestGame.Root.RocketHUD.AssignedCrew[0].Skills.Count);
 
             TestGame.Tap("RocketHUD.AssignedCrew.0.OnCrewSelection");
             list = TestGame.Root.RocketHUD.CrewSelection.SelectableCharacters;
-            System.Linq.Enumerable.First(list, c => c.CharacterName == "Human02").OnClick();
+            System.Linq.Enumerable.First(list, c => c.CharacterName == "Maya").OnClick();
             TestGame.Run(0.2f);
 
-            Assert.Equal("Human02", TestGame.Root.RocketHUD.AssignedCrew[0].CharacterName);
+            Assert.Equal("Maya", TestGame.Root.RocketHUD.AssignedCrew[0].CharacterName);
             Assert.Single(TestGame.Root.RocketHUD.AssignedCrew[0].Skills);
         }
 

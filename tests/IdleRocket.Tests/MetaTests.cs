@@ -304,14 +304,21 @@ namespace IdleRocket.Tests
         }
 
         [Fact]
-        public void SuspendSchedulesTheLocalNotifications()
+        public void SuspendSchedulesTheLocalNotificationsEachWithATitleAndAText()
         {
             TestGame.Start();
             TestGame.Root.OnSuspend(true);
             Assert.Equal(new[] { 0, 1, 2, 3, 4 }, NotificationManager.Scheduled.Select(x => x.Id));
             Assert.Equal(TimeSpan.FromHours(1), NotificationManager.Scheduled[0].Delay);
+            Assert.All(NotificationManager.Scheduled, x => Assert.False(string.IsNullOrEmpty(x.Title) || string.IsNullOrEmpty(x.Message)));
             TestGame.Root.OnSuspend(false);
             Assert.Empty(NotificationManager.Scheduled);
+
+            // Past RocketMoney03 the mission and wheel reminders go out instead.
+            TestGame.Data.ExecuteTransaction("RocketMoney03", false, true, 1);
+            TestGame.Root.OnSuspend(true);
+            Assert.True(NotificationManager.Scheduled.Count > 5);
+            Assert.All(NotificationManager.Scheduled, x => Assert.False(string.IsNullOrEmpty(x.Title) || string.IsNullOrEmpty(x.Message)));
         }
 
         /// <summary>

@@ -1,8 +1,7 @@
 // Stand-in for the Unity engine's platform services: Application, PlayerPrefs (a JSON file in the persistent
 // folder), Resources (text files beside this assembly, blank art), Debug (console), Screen, Input (the keys
-// the host presses),
-// Social (nobody signed in), Canvas, and the asset types (TextAsset, Sprite, Texture, Material, AudioClip,
-// AudioSource) as blank placeholders that hold their values.
+// the host presses), Social (nobody signed in), Canvas, and the asset types (TextAsset, Sprite, Texture,
+// Material, AudioClip, AudioSource) as blank placeholders that hold their values.
 using System;
 using System.Collections.Generic;
 using System.IO;

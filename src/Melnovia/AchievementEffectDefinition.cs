@@ -54,9 +54,9 @@ namespace Melnovia
                 return;
             }
 
-            // Index newValue must have a non-empty id before anything is sent. Then ids 0 to
-            // newValue-1 are reported as complete, and the id at newValue is not reported.
-            if (socialAchievementIds.Length > newValue && !string.IsNullOrEmpty(socialAchievementIds[newValue]))
+            // Index newValue-1 must have a non-empty id before anything is sent. Then ids 0 to
+            // newValue-1 are reported as complete.
+            if (newValue > 0 && socialAchievementIds.Length >= newValue && !string.IsNullOrEmpty(socialAchievementIds[newValue - 1]))
             {
                 for (var i = 0; i < newValue; i++)
                 {

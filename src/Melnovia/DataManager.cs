@@ -76,7 +76,7 @@ namespace Melnovia {
         /// <summary>
         /// If enough time is passed without sycing to the cloud, sync again
         /// </summary>
-        public bool SyncRequired { get { return UseCloudSave && SecondsToForcedSync < 0; } }
+        public bool SyncRequired { get { return UseCloudSave && SecondsToForcedSync <= 0; } }
 
         /// <summary>
         /// Returns the remaining time until a forced cloud sync
@@ -590,10 +590,12 @@ namespace Melnovia {
                 usedSuccessfully = changeItemAmount(transactionId, -consumedAmount * amount, transactionTime);
                 if (!usedSuccessfully) {
                     Debug.LogError("No item to consume: " + transactionId);
-                    // Compensating changes undo the buy and the consume, in reverse order, so a
-                    // failed transaction leaves the inventory as it was.
+                    // Compensating changes undo the buy and the consume, in reverse order, and
+                    // refund the cost, so a failed transaction leaves the inventory as it was.
                     if (boughtSuccessfully)
                         changeItemAmount(transactionId, -amount, transactionTime);
+                    if (buy)
+                        changeItemAmount(transactionDefinition.Cost.Type, transactionDefinition.Cost.Amount * amount, transactionTime);
                     return null;
                 }
 
@@ -616,10 +618,12 @@ namespace Melnovia {
 
                     if (!succeeded) {
                         Debug.LogError("Applying ResultTag failed: " + transactionId);
-                        if (boughtSuccessfully)
-                            changeItemAmount(transactionId, -amount, transactionTime);
                         if (usedSuccessfully)
                             changeItemAmount(transactionId, consumedAmount * amount, transactionTime);
+                        if (boughtSuccessfully)
+                            changeItemAmount(transactionId, -amount, transactionTime);
+                        if (buy)
+                            changeItemAmount(transactionDefinition.Cost.Type, transactionDefinition.Cost.Amount * amount, transactionTime);
                         return null;
                     }
                 } else {
@@ -634,10 +638,12 @@ namespace Melnovia {
                         bool rewardSuccess = changeItemAmount(result.Type, result.Amount * amount, transactionTime);
                         if (!rewardSuccess) {
                             Debug.LogError("Item reward failed: " + transactionId);
-                            if (boughtSuccessfully)
-                                changeItemAmount(transactionId, -amount, transactionTime);
                             if (usedSuccessfully)
                                 changeItemAmount(transactionId, consumedAmount * amount, transactionTime);
+                            if (boughtSuccessfully)
+                                changeItemAmount(transactionId, -amount, transactionTime);
+                            if (buy)
+                                changeItemAmount(transactionDefinition.Cost.Type, transactionDefinition.Cost.Amount * amount, transactionTime);
                             return null;
                         }
                         if (transactionDefinition.Results != null && transactionDefinition.Results.Count > index) {

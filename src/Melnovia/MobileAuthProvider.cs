@@ -180,7 +180,7 @@ namespace Melnovia
 
         public void OnSignedInDone(string authMethod)
         {
-            ActiveAuthMethod = authMethod;
+            ActiveAuthMethod = string.IsNullOrEmpty(authMethod) ? null : authMethod;
 
             Debug.Log("OnSignedInDone " + authMethod + " " + identityId);
 
@@ -456,9 +456,9 @@ namespace Melnovia
             foreach (SyncConflict conflict in conflicts)
             {
                 // When forceNewUser is set, every conflict keeps the local record; otherwise the
-                // local record is kept only if it is older than the remote one, and ties go to the
+                // local record is kept only if it is newer than the remote one, and ties go to the
                 // remote record.
-                if (forceNewUser || (conflict.LocalRecord.LastModifiedDate < conflict.RemoteRecord.LastModifiedDate))
+                if (forceNewUser || (conflict.LocalRecord.LastModifiedDate > conflict.RemoteRecord.LastModifiedDate))
                 {
                     resolved.Add(conflict.ResolveWithLocalRecord());
 

@@ -34,6 +34,7 @@ namespace Melnovia {
 			// A missing value, or one that is not a double, gives an empty string.
 			if (Number?.Value == null || !(Number.Value is double)) {
 				currentValueString = string.Empty;
+				currentNumber = double.MinValue;
 				return;
 			}
 
@@ -52,9 +53,11 @@ namespace Melnovia {
 		}
 
 		protected override void UpdateValue() {
-			// A null goes out before the real value, so listeners see a change even when the
-			// string they get is equal.
+			// When the number changed, a null goes out before the real value, so listeners see a
+			// change even when the string they get is equal.
+			updateValueFromBinding();
 			if (valueChangedSinceLastUpdate) OnValueChanged(null);
+			valueChangedSinceLastUpdate = false;
 			this.OnValueChanged (this.Value);
 		}
 	}

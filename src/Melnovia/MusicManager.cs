@@ -2,20 +2,17 @@ using UnityEngine;
 
 namespace Melnovia {
 	/// <summary>
-	/// The constructor sets the last created instance. PlayMusic needs Start to have run on it
-	/// first.
+	/// Start sets the last started instance, once it has its audio source, so PlayMusic needs
+	/// Start to have run on one first.
 	/// </summary>
 	public class MusicManager : MonoBehaviour {
 		public static MusicManager Instance {get; private set;}
 
 		private AudioSource audioSorce;
 
-		public MusicManager() {
-			Instance = this;
-		}
-
 		public void Start() {
 			audioSorce = GetComponent<AudioSource>();
+			Instance = this;
 		}
 
 		public static void PlayMusic(string music) {

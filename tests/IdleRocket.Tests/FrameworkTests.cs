@@ -18,9 +18,9 @@ namespace IdleRocket.Tests
     {
         private class NumberContext : Context
         {
-            private readonly DoubleProperty numberProperty = new DoubleProperty();
+            private readonly Property<object> numberProperty = new Property<object>();
 
-            public double Number
+            public object Number
             {
                 get { return this.numberProperty.Value; }
                 set { this.numberProperty.Value = value; }
@@ -102,6 +102,52 @@ namespace IdleRocket.Tests
             PlayerPrefs.SetString("SupernovaTimeReduced", "45");
             Assert.Equal(45, constants.GetRemoteDouble("SupernovaTimeReduced"));
             Assert.Equal(30, constants.GetRemoteDouble("SupernovaTimeReduced", true, false));
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void FailedRewardOrTagStepRefundsTheCostAndUndoesTheBuy(bool tag)
+        {
+            TestGame.Start();
+            var premium = amount("Premium");
+            var swap = new TransactionDefinition { TransactionId = "Swap", Cost = new TransactionDefinition.TransactionCost { Type = "Premium", Amount = 20 } };
+            if (tag)
+            {
+                swap.Properties["ResultTag"] = "PromoEffect";
+                swap.Properties["ResultValue"] = "-1";
+            }
+            else
+            {
+                swap.Result = new TransactionDefinition.TransactionResult { Type = "LootToken1", Amount = -1 };
+            }
+            TestGame.Data.CurrentData.AvailableTransactions["Swap"] = swap;
+
+            Assert.Null(TestGame.Data.ExecuteTransaction("Swap", true, true));
+            Assert.Equal(premium, amount("Premium"));
+            Assert.Equal(0, amount("Swap"));
+        }
+
+        [Fact]
+        public void CloudSaveUserMustSyncAfterTwoDaysWithoutOne()
+        {
+            TestGame.Start();
+            typeof(DataManager).GetProperty("UseCloudSave").SetValue(TestGame.Data, true);
+            TestGame.Data.LastSyncTime = UnbiasedTime.Instance.timeInSeconds;
+            Assert.False(TestGame.Data.SyncRequired);
+
+            TestGame.Data.LastSyncTime = UnbiasedTime.Instance.timeInSeconds - 49 * 3600;
+            Assert.True(TestGame.Data.SyncRequired);
+        }
+
+        [Fact]
+        public void SignInEndingWithAnEmptyMethodLeavesNobodySignedIn()
+        {
+            TestGame.Start();
+            var auth = TestGame.Main.PlatformManager.GetComponent<MobileAuthProvider>();
+            auth.OnSignedInDone("");
+            Assert.False(auth.IsSignedInSocial);
+            Assert.Null(auth.Username);
         }
 
         /// <summary>
@@ -214,6 +260,12 @@ namespace IdleRocket.Tests
 
             Assert.Equal("1.2M", shown.Last());
             Assert.Equal("1.2M", formatter.Value);
+
+            // a null in between empties the text, and the same number brings it back
+            context.Number = null;
+            Assert.Equal(string.Empty, formatter.Value);
+            context.Number = 1234567.8;
+            Assert.Equal("1.2M", formatter.Value);
         }
 
         [Fact]
@@ -228,6 +280,11 @@ namespace IdleRocket.Tests
             MusicManager.PlayMusic("Music/Theme");
 
             Assert.Equal("Theme", source.clip.name);
+
+            // a copy Unity constructs later, which never starts, does not take over
+            new MusicManager();
+            MusicManager.PlayMusic("Music/Other");
+            Assert.Equal("Other", source.clip.name);
         }
 
         [Theory]

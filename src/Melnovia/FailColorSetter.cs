@@ -28,6 +28,7 @@ namespace Melnovia {
 
 			this.Flash.ValueChanged -= OnFlash;
 			this.RemoveBinding(this.Flash);
+			if (sequence != null) sequence.Kill();
 		}
 
 		void doFlash(bool fail) { 
@@ -49,6 +50,7 @@ namespace Melnovia {
 			float interval = FlashDuration / 5;
 
 			if (val) {
+				if (sequence != null) sequence.Kill();
 				doFlash(true);
 				
 				// The callbacks alternate fail and ok states. The last one restores the color from

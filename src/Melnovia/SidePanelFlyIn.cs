@@ -9,6 +9,7 @@ namespace Melnovia
     {
         RectTransform root;
         RectTransform uiTransform;
+        Sequence seq;
 
         void OnEnable()
         {
@@ -17,7 +18,8 @@ namespace Melnovia
             // Starts one root width, times the scale factor, to the right of its resting x.
             uiTransform.anchoredPosition = new Vector2(root.rect.width * DpCanvasScaler.CurrentScaleFactor, uiTransform.anchoredPosition.y);
 
-            var seq = DOTween.Sequence();
+            if (seq != null) seq.Kill();
+            seq = DOTween.Sequence();
             // Every enable replays it: a 2 s wait, a 0.7 s slide in, a 10-unit scaled overshoot
             // and a settle back, each keeping the y read at enable.
             seq.PrependInterval(2.0f);

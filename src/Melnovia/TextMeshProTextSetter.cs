@@ -34,6 +34,11 @@ namespace Melnovia {
 			}
 		}
 
+		protected override void OnDisable() {
+			base.OnDisable();
+			killSequence();
+		}
+
 		void nextStringSequenceStep() {
 			// Two steps per character. An odd step shows the character at half alpha, an even step
 			// shows everything up to the index, and the rest is hidden by alpha zero.

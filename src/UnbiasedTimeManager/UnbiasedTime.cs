@@ -198,7 +198,7 @@ namespace UnbiasedTimeManager
                         // save.
                         var diffTime = DateTime.Now - lastWriteTime;
 
-                        fileDiffTime = (uint)diffTime.TotalMilliseconds;
+                        fileDiffTime = (ulong)diffTime.TotalMilliseconds;
                         using (var streamReader = new StreamReader(filePath))
                         {
                             string content = streamReader.ReadToEnd();

@@ -47,10 +47,6 @@ namespace IdleRocket
 
 			this.parentContext = parentContext;
 
-			// Runs before the pages and AllPodsBuy are built, and relies on them only when a promo
-			// or event is active; with promos still locked it returns at once.
-			CheckForSpecialOffer();
-
 			IapShop = new IAPBoxContext("Premium", 0, parentContext);
 
 			InstantEvolvePage = new ItemShopOneColumnPageContext("instantEvolve", parentContext.Model, this);
@@ -67,6 +63,9 @@ namespace IdleRocket
 			TimeWarpInventory = new ItemShopOneColumnPageContext("timewarpInventory", parentContext.Model, this);
 
 			FillInventoryBoxes();
+
+			// Runs after the pages and AllPodsBuy are built, since a live promo or event fills them.
+			CheckForSpecialOffer();
 		}
 
 		//necessary propeties for databider
@@ -399,11 +398,12 @@ namespace IdleRocket
 			}
 			CurrentPromo = newPromo;
 
-			if (CurrentEventPromo != null && newEventPromo != null && CurrentEventPromo != newEventPromo)
+			string oldEventPromo = CurrentEventPromo;
+			CurrentEventPromo = newEventPromo;
+			if (oldEventPromo != null && oldEventPromo != CurrentEventPromo)
 			{
 				resetPromos(false, true);
 			}
-			CurrentEventPromo = newEventPromo;
 
 			if (CurrentPromo != null)
 			{
@@ -413,7 +413,7 @@ namespace IdleRocket
 			{
 				if (PremiumSaleAvailable || IapOfferAvailable || StardustOfferAvailable || MultiplierAvailable)
 				{
-					resetPromos(true, CurrentEventPromo == null);
+					resetPromos(true, false);
 				}
 			}
 

@@ -353,9 +353,9 @@ namespace IdleRocket {
 				}
 			} else if (type == ItemType.InstantEvolve && transaction.Result != null) {
 				if (transaction.Result.Amount == 1) {
-					this.Result = "InstantEvolveTier1GetText";
+					this.Result = LeanLocalization.GetTranslationText("InstantEvolveTier1GetText");
 				} else {
-					this.Result = "InstantEvolveTier2GetText";
+					this.Result = LeanLocalization.GetTranslationText("InstantEvolveTier2GetText");
 				}
 			}
 

@@ -224,5 +224,36 @@ namespace IdleRocket.Tests
             Assert.Null(shop.StardustSpecialOffer);
             Assert.True(shop.MultiplierAvailable);
         }
+
+        [Fact]
+        public void ShopBuiltWithALivePromoAndEventShowsThemAndTheEventPodGoesWithItsEnd()
+        {
+            TestGame.Start();
+            unlockPromos();
+            TestGame.Run(3660, 60f);
+            var shop = new ItemShopContext(TestGame.Root);
+            Assert.Equal("SpecialOffer1", shop.CurrentPromo);
+            Assert.NotNull(shop.StardustSpecialOffer);
+            Assert.Equal(2, shop.AllPodsBuy.Count);
+
+            // Event1 ends while SpecialOffer1 still runs: its pod leaves the buy and open lists.
+            shop = TestGame.Root.ItemShop;
+            Assert.Contains(shop.AllPodsOpen, pod => pod.BoxType == "LootTokenEvent1");
+            TestGame.Data.ConsumePromo("Event1");
+            TestGame.Run(2);
+            Assert.Equal("SpecialOffer1", shop.CurrentPromo);
+            Assert.Equal(1, shop.AllPodsBuy.Count);
+            Assert.DoesNotContain(shop.AllPodsOpen, pod => pod.BoxType == "LootTokenEvent1");
+        }
+
+        [Fact]
+        public void InstantEvolveItemsShowTheirResultTranslated()
+        {
+            TestGame.Start();
+            TestGame.Tap("ToggleItemShop", "Top");
+            TestGame.Run(0.1f);
+            Assert.Equal("Get one", TestGame.Show("ItemShop.InstantEvolvePage.Items.0.Result"));
+            Assert.Equal("Get a bundle", TestGame.Show("ItemShop.InstantEvolvePage.Items.1.Result"));
+        }
     }
 }

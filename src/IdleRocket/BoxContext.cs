@@ -100,9 +100,9 @@ namespace IdleRocket
             if (BoxType.Equals("LootTokenTutorial")) {
                 this.Amount += MelnoviaMain.Instance.DataManager.GetItemAmount("LootToken1", 0, 0);
             }
-            // Uses the combined count, so the tutorial page can show as openable from LootToken1
-            // stock alone.
-            this.CanOpen = this.Amount > 0;
+            // Uses this type's own count, which OpenContainer opens, so the tutorial page does not
+            // show as openable from LootToken1 stock alone.
+            this.CanOpen = MelnoviaMain.Instance.DataManager.GetItemAmount(this.BoxType, 0, 0) > 0;
         }
 
         /// <summary>

@@ -49,8 +49,9 @@ namespace IdleRocket
         {
             foreach (Transform child in current)
             {
+                var childRunAnim = runAnim;
                 var context = child.GetComponent<ContextHolder>() ? child.GetComponent<ContextHolder>().Context : null;
-                var resourceContext = context == null ? new ResourceContext(string.Empty, string.Empty, double.NegativeInfinity, -1d, null) : context as ResourceContext;
+                var resourceContext = !(context is ResourceContext) ? new ResourceContext(string.Empty, string.Empty, double.NegativeInfinity, -1d, null) : context as ResourceContext;
                 if (resourceContext.IconIsDisplayed || runAnim)
                 {
                     var text = child.GetComponent<TextMeshProUGUI>();
@@ -67,10 +68,10 @@ namespace IdleRocket
                         seq.Insert(offset, img.DOColor(color, duration));
                     }
                     // Once a child is animated, runAnim is passed down, so every child below it is
-                    // animated whatever its own context says.
-                    runAnim = true;
+                    // animated whatever its own context says; its later siblings are not.
+                    childRunAnim = true;
                 }
-                SetAnimations(seq, child, color, offset, duration, runAnim);
+                SetAnimations(seq, child, color, offset, duration, childRunAnim);
             }
         }
     }

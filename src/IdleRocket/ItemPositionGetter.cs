@@ -25,8 +25,8 @@ namespace IdleRocket
             if (newValue)
             {
                 // A tooltip named ItemTooltip is used as it is; any other tooltip is swapped for
-                // it, and the screen size is read again.
-                if (Tooltip == null || Tooltip.name != "ItemTooltip")
+                // it, and the screen size is read again (also while it is still unread).
+                if (Tooltip == null || Tooltip.name != "ItemTooltip" || screenWidth == 0)
                 {
                     FillTooltipInfo();
                 }

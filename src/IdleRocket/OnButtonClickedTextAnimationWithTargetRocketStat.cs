@@ -60,7 +60,7 @@ namespace IdleRocket
         
         public void OnClick()
         {
-            if (context.ResourceContexts.Count <= 0)
+            if (context == null || context.ResourceContexts.Count <= 0)
             {
                 return;
             }
@@ -90,7 +90,7 @@ namespace IdleRocket
         {
             if (context == null || context.ResourceContexts.Count == 0) return;
 
-            GameObject container = pool.PopInstance();
+            GameObject container = pool != null ? pool.PopInstance() : null;
 
             if (container == null)
             {
@@ -106,7 +106,7 @@ namespace IdleRocket
                 context.ResourceContexts.RemoveAt(0);
             }
 
-            container.GetComponent<ContextHolder>().Context = context;
+            container.GetComponent<ContextHolder>().Context = new ResourceListContext(context.model, new System.Collections.Generic.List<ResourceContext>(context.ResourceContexts));
             container.transform.localScale = Vector3.one;
             container.transform.position = transform.position + START_OFFSET * DpCanvasScaler.CurrentScaleFactor;
 

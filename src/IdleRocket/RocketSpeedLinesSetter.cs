@@ -91,7 +91,7 @@ namespace IdleRocket
 
 			var imageRatio = ((float) img.texture.width/(float) img.texture.height);
 			var screenRatio = ((float) img.rectTransform.rect.width/img.rectTransform.rect.height);
-			imageRect.width = screenRatio/imageRatio/speedScale;
+			imageRect.width = screenRatio/imageRatio*speedScale;
 
 			img.uvRect = imageRect;
 

@@ -36,7 +36,8 @@ namespace IdleRocket
 			}
 
 			part.gameObject.SetActive(true);
-			// The final scale is yFactor * 1.6, so a steady thrust of about 1 gives roughly 1.6.
+			// The final scale is yFactor * 1.6, so a steady thrust of 1 (yFactor 0.9 to 1.5) gives
+			// about 1.4 to 2.4.
 			part.transform.localScale = new Vector3(thrustInfo.yFactor, thrustInfo.yFactor)*1.6f;
 		}
 
@@ -79,7 +80,7 @@ namespace IdleRocket
 				if(info.currentThrust > 0){
 					// The random step is bounded so that yTarget jitters between currentThrust -
 					// 0.1 and currentThrust + 0.5.
-					info.yTarget = info.yTarget * (1 - TARGET_CHANGE_FACTOR) + Random.Range(info.currentThrust - OFFSET_CHANGE_FACTOR - info.yTarget, info.currentThrust + 0.5f - info.yTarget) * TARGET_CHANGE_FACTOR;
+					info.yTarget = info.yTarget * (1 - TARGET_CHANGE_FACTOR) + Random.Range(info.currentThrust - OFFSET_CHANGE_FACTOR, info.currentThrust + 0.5f) * TARGET_CHANGE_FACTOR;
 				}
 				else
 				{

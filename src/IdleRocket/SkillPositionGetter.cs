@@ -32,7 +32,7 @@ namespace IdleRocket
         {
             if (newValue)
             {
-                if (Tooltip == null || Tooltip.name != "SkillTooltip")
+                if (Tooltip == null || Tooltip.name != "SkillTooltip" || screenWidth == 0)
                     FillTooltipInfo();
 
                 var pos = transform.position;

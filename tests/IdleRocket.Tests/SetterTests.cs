@@ -265,6 +265,107 @@ namespace IdleRocket.Tests
         }
 
         [Fact]
+        public void ColorFadingFadesIconChildrenAndWhatIsBelowThemOnly()
+        {
+            var context = new ValueContext<bool> { Value = true };
+            Image other = null, icon = null, below = null, sibling = null;
+            Build(context, go =>
+            {
+                go.AddComponent<Image>();
+                go.AddComponent<ColorFading>().Data = Bound();
+                Image Child(Transform parent, object childContext)
+                {
+                    var child = new GameObject("Child");
+                    child.transform.parent = parent;
+                    child.AddComponent<ContextHolder>().Context = childContext;
+                    var image = child.AddComponent<Image>();
+                    image.color = Color.red;
+                    return image;
+                }
+                // A child with another kind of context, one with a shown icon (and a plain child
+                // below it), then a sibling without an icon.
+                other = Child(go.transform, new ValueContext<int>());
+                icon = Child(go.transform, new ResourceContext("Money"));
+                below = Child(icon.transform, null);
+                sibling = Child(go.transform, new ResourceContext());
+            });
+            Assert.Equal(Color.white, icon.color);
+            Assert.Equal(Color.white, below.color);
+            Assert.Equal(Color.red, other.color);
+            Assert.Equal(Color.red, sibling.color);
+        }
+
+        [Fact]
+        public void ClickTextKeepsTheResourcesItShows()
+        {
+            var list = new ResourceListContext();
+            list.Add(new ResourceContext("Money", string.Empty, 5));
+            var pool = new GameObject("Pool").AddComponent<TextPool>();
+            pool.Template = new GameObject("Text", typeof(ContextHolder));
+            var button = Build(new ValueContext<ResourceListContext> { Value = list }, go =>
+            {
+                var animator = go.AddComponent<OnButtonClickedTextAnimationWithTargetRocketStat>();
+                animator.Data = Bound();
+                animator.Button = go.AddComponent<Button>();
+                animator.poolHolder = pool.gameObject;
+            }).GetComponent<Button>();
+
+            button.onClick.Invoke();
+            var shown = (ResourceListContext)pool.transform.GetChild(0).GetComponent<ContextHolder>().Context;
+            Assert.Empty(list.ResourceContexts);
+            Assert.Equal("Money", Assert.Single(shown.ResourceContexts).Icon);
+        }
+
+        [Fact]
+        public void TooltipsSetInAdvanceStayOnScreen()
+        {
+            TestGame.Start();
+            var scale = DpCanvasScaler.CurrentScaleFactor;
+            var canvas = new GameObject("Canvas");
+            ((RectTransform)canvas.transform).sizeDelta = new Vector2(1000, 2000);
+            Transform Tooltip(string name)
+            {
+                var tooltip = new GameObject(name);
+                tooltip.transform.parent = canvas.transform;
+                ((RectTransform)tooltip.transform).sizeDelta = new Vector2(200, 100);
+                return tooltip.transform;
+            }
+            var middle = new Vector3(500 * scale, 1000 * scale);
+            // The getter sits beside the holder of its item, as in the item's prefab.
+            GameObject Item(object context)
+            {
+                var item = new GameObject("Item");
+                item.SetActive(false);
+                item.transform.parent = canvas.transform;
+                item.transform.position = middle;
+                item.AddComponent<ContextHolder>().Context = context;
+                return item;
+            }
+
+            var shopItem = (ItemShopItemContext)TestGame.Show("ItemShop.TimeWarpPage.Items.0");
+            var itemTooltip = Tooltip("ItemTooltip");
+            var itemObject = Item(shopItem);
+            var itemGetter = itemObject.AddComponent<ItemPositionGetter>();
+            itemGetter.Data = Bound("TooltipDisplayed");
+            itemGetter.Tooltip = itemTooltip;
+            itemObject.SetActive(true);
+            Frames(1);
+            shopItem.TooltipDisplayed = true;
+            Assert.Equal(middle, itemTooltip.position);
+
+            var skill = new SkillContext(new SkillDefinition(), null, 1);
+            var skillTooltip = Tooltip("SkillTooltip");
+            var skillObject = Item(skill);
+            var skillGetter = skillObject.AddComponent<SkillPositionGetter>();
+            skillGetter.Data = Bound("TooltipDisplayed");
+            skillGetter.Tooltip = skillTooltip;
+            skillObject.SetActive(true);
+            Frames(1);
+            skill.TooltipDisplayed = true;
+            Assert.Equal(middle, skillTooltip.position);
+        }
+
+        [Fact]
         public void FloatHandlerBobsPartsOfTheActiveComponent()
         {
             TestGame.Start();

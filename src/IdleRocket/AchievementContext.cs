@@ -339,11 +339,10 @@ namespace IdleRocket
                 //ComponentTier Acchievement
                 else if (isTierAchievement && tierAchievement != null)
                 {
-                    if (tierAchievement.AverageTiers.Length > AchievementLevel)
+                    if (tierAchievement.AverageTiers.Length > AchievementLevel && ((ComponentTierEffectDefinition)achievement).GetStructure() != null)
                     {
                         NextLevel = tierAchievement.AverageTiers[(int)AchievementLevel].ToString();
                         Result = "+" + ((tierAchievement.EffectValues[(int)AchievementLevel] - 1) * 100) + "% <size=+4>";
-                        // Unlike the constructor, GetStructure() is not null-checked here.
                         foreach (var res in ((ComponentTierEffectDefinition)achievement).GetStructure().StructureResources)
                         {
                             Result += "<sprite name=\"UI-StatIcon";
@@ -371,6 +370,7 @@ namespace IdleRocket
                     }
                     else
                     {
+                        DestinationTier = string.Empty;
                         NextLevel = string.Empty;
                         Result = string.Empty;
                     }

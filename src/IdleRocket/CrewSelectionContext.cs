@@ -225,6 +225,7 @@ namespace IdleRocket
             this.model.UnassignCrew(this.crewIndex, this.currentCharacter.Id);
 
             this.setCrewMemberStateByName(this.currentCharacter.Id, false);
+            this.currentCharacter = this.game.Characters.UnassignedCharacter;
 
             this.sortSelectableCharacters();
 

@@ -98,7 +98,7 @@ namespace IdleRocket
                 // A missing remote value becomes an empty key, which then has to be present among
                 // the available transactions for the promo to show.
                 string itemKey = Melnovia.Constants.Instance.GetRemoteString("CrossPromoUnlockTransaction") ?? string.Empty;
-                string trigger = Melnovia.Constants.Instance.GetRemoteString("ShowCrossPromo");
+                string trigger = Melnovia.Constants.Instance.GetRemoteString("ShowCrossPromo") ?? string.Empty;
                 // Remote trigger "All" shows it to everyone; "WillChurn" shows it only when the
                 // remote WillChurn flag is also set.
                 bool show = trigger.Equals("All") ||

@@ -1625,7 +1625,7 @@ namespace IdleRocket
                 return true;
             }
 
-            if (RocketHUD.Map.ShowDestinationSelection)
+            if (RocketHUD.Map != null && RocketHUD.Map.ShowDestinationSelection)
             {
                 RocketHUD.Map.ShowDestinationSelection = false;
                 updateBlockForPopup();

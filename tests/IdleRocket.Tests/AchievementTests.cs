@@ -49,6 +49,21 @@ namespace IdleRocket.Tests
         }
 
         [Fact]
+        public void TierAchievementWithoutItsStructureShowsAsFinished()
+        {
+            TestGame.Start();
+            // No structure matches, and the first goal (average tier 0) is reached at once.
+            var tiers = new ComponentTierEffectDefinition(null, "StationTiers", 0, new[] { 0, 3 }, new[] { 1.1, 1.2 }, null, "");
+            tiers.UpdateAchievementValue();
+
+            var entry = new AchievementContext(TestGame.Root, tiers, BonusEffectCategory.Achievement);
+
+            Assert.Equal(1, entry.AchievementLevel);
+            Assert.Equal(string.Empty, entry.NextLevel);
+            Assert.Equal("Achievement-StationTiers1", entry.Icon);
+        }
+
+        [Fact]
         public void CrewAchievementsPayTheirRewardOnce()
         {
             TestGame.Start();

@@ -216,6 +216,25 @@ namespace IdleRocket.Tests
         }
 
         [Fact]
+        public void CrossPromoStaysHiddenWithoutItsTrigger()
+        {
+            TestGame.Start();
+            var constants = (System.Collections.Generic.Dictionary<string, object>)typeof(Constants)
+                .GetField("constDic", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Constants.Instance);
+            object trigger = constants["ShowCrossPromo"];
+            constants.Remove("ShowCrossPromo");
+            try
+            {
+                TestGame.Root.CrossPromo.Update(0);
+                Assert.False(TestGame.Root.CrossPromo.CrossPromoAvailable);
+            }
+            finally
+            {
+                constants["ShowCrossPromo"] = trigger;
+            }
+        }
+
+        [Fact]
         public void OptionsToggleSoundAndMusicAndCloudSaveReportsItsResult()
         {
             TestGame.Start();

@@ -68,13 +68,14 @@ namespace IdleRocket
                     // Semicolon-separated, one factor per tier; "1;2;4" gives tier 0 a factor of 1
                     // and tier 2 a factor of 4.
                     string[] incomeFactors = incomeFactorStr.Split(';');
-                    GlobalIncomeFactors = new double[incomeFactors.Length];
-                    for (int i = 0; i < GlobalIncomeFactors.Length; ++i)
+                    double[] factors = new double[incomeFactors.Length];
+                    for (int i = 0; i < factors.Length; ++i)
                     {
-                        // Parsed with the current culture, and an entry that cannot be parsed
-                        // throws before the array is completed.
-                        GlobalIncomeFactors[i] = double.Parse(incomeFactors[i]);
+                        // Parsed with the invariant culture, and an entry that cannot be parsed
+                        // throws before the array is stored, so the next call parses again.
+                        factors[i] = double.Parse(incomeFactors[i], System.Globalization.CultureInfo.InvariantCulture);
                     }
+                    GlobalIncomeFactors = factors;
                 }
                 if (Tier >= 0 && Tier < GlobalIncomeFactors.Length)
                 {

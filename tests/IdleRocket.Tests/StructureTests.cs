@@ -185,6 +185,33 @@ namespace IdleRocket.Tests
             Assert.Equal(0, TestGame.Data.GetItemAmount("RocketMoney01"));
         }
 
+        [Fact]
+        public void IncomeFactorsReadDecimalPointsAndABadEntryKeepsNoZeros()
+        {
+            TestGame.Start();
+            var factors = typeof(DestinationDefinition).GetField("GlobalIncomeFactors", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            var destination = new DestinationDefinition { Tier = 1, Money = 100 };
+            try
+            {
+                System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                UnityEngine.PlayerPrefs.SetString("GlobalIncomeFactorString", "1;1.5");
+                factors.SetValue(null, null);
+                Assert.Equal(150, destination.Money);
+
+                UnityEngine.PlayerPrefs.SetString("GlobalIncomeFactorString", "1;;2");
+                factors.SetValue(null, null);
+                Assert.Throws<System.FormatException>(() => destination.Money);
+                UnityEngine.PlayerPrefs.SetString("GlobalIncomeFactorString", "1;2");
+                Assert.Equal(200, destination.Money);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+                factors.SetValue(null, null);
+            }
+        }
+
         // Job 9
         [Fact]
         public void MissionIsAttachedFlownAndCompleted()

@@ -1119,8 +1119,8 @@ namespace IdleRocket
                 MaxEventCurrencyPerSecond = TotalEventCurrencyPerSecond = 0;
             }
 
-            // Each conversion item is charged one unit but pays the rate times the whole held
-            // amount. Example: 3 items at MaxMoneyPerSecond 500 adds 1500 money.
+            // These items are ConsumeAll: one transaction uses up the whole held amount, which pays
+            // the rate times that amount. Example: 3 items at MaxMoneyPerSecond 500 adds 1500 money.
             int itemAmount = Melnovia.MelnoviaMain.Instance.DataManager.GetItemAmount("MoneyConversionEffect");
             if (itemAmount > 0)
             {

@@ -59,12 +59,12 @@ namespace IdleRocket
             {
                 case LeaderboardType.Money:
                     // Submits the order of magnitude, not the raw amount: a MaxMoney of 12,500,000
-                    // gives 7. A maximum of 0 makes Log10 return negative infinity, and the cast
-                    // result is then undefined.
-                    this.leaderboardValue = (long) Math.Log10(game.SaveData.MaxMoney);
+                    // gives 7. A maximum below 1 counts as 1, so it gives 0 and nothing is
+                    // submitted.
+                    this.leaderboardValue = (long) Math.Log10(Math.Max(game.SaveData.MaxMoney, 1));
                     break;
                 case LeaderboardType.Science:
-                    this.leaderboardValue = (long)Math.Log10(game.SaveData.MaxScience);
+                    this.leaderboardValue = (long)Math.Log10(Math.Max(game.SaveData.MaxScience, 1));
                     break;
                 case LeaderboardType.MinTierRocket:
                 case LeaderboardType.MinTierSpaceStation:

@@ -448,7 +448,7 @@ namespace IdleRocket
 					// resource that lasts the whole state is listed at EndHeight, so a non-empty
 					// dictionary alone does not mean a shortage.
 					var foo = emptyResources.OrderBy(kvp => kvp.Value).First();
-					emptyResource = foo.Key;
+					emptyResource = foo.Value < state.EndHeight ? foo.Key : string.Empty;
 					// Once the destination distance has been passed, range is clamped to it and no
 					// resource counts as empty.
 					if (lastHeight >= destination.Distance)

@@ -143,17 +143,16 @@ namespace IdleRocket
 
             DestinationDefinition destination;
 
-            // Only the highest id per resource type is offered, by ordinal string order, so "D10"
-            // sorts before "D9".
+            // Only the highest tier per resource type is offered, so tier 10 ranks above tier 9.
             destination = destinations
                 .Where(d => d.IncomeType.Equals((Structure as StructureModel).GetResource1()))
-                .OrderByDescending(d => d.DestinationId).FirstOrDefault();
+                .OrderByDescending(d => d.Tier).FirstOrDefault();
             if (destination != null)
                 checkIfNext(destination);
 
             destination = destinations
                 .Where(d => d.IncomeType.Equals((Structure as StructureModel).GetResource2()))
-                .OrderByDescending(d => d.DestinationId).FirstOrDefault();
+                .OrderByDescending(d => d.Tier).FirstOrDefault();
             if (destination != null)
                 checkIfNext(destination);
 
@@ -186,7 +185,7 @@ namespace IdleRocket
             // FindIndex returns -1 when the current destination is not unlocked; Update then
             // resets the index to 0.
             currentDestinationIndex = destinations.FindIndex(e => e.DestinationId.Equals(Structure.CurrentDestinationDefinition.DestinationId));
-            // Tells Update to stop walking the contexts it may have held from before this rebuild.
+            // Tells a running Update to stop walking the contexts it held from before this rebuild.
             contextsChanged = true;
         }
 
@@ -277,6 +276,7 @@ namespace IdleRocket
             }
 
             bool hasMission = false;
+            contextsChanged = false;
             for (int i = 0; i < DestinationContexts.Count; i++)
             {
                 // A context's Update can rebuild the list through CheckForDestinations; the loop

@@ -587,13 +587,12 @@ namespace IdleRocket
           ComponentTierDefinition tierDef = ComponentDefinition.Tiers[EquippedComponent.Tier];
           Dictionary<string, double> resIncrDict = tierDef.LevelIncrease;
 
+          this.ResourceList.Clear();
           foreach (var res in resIncrDict)
           {
             var resdef = Definitions.GetResourceDefinition(res.Key);
             string resicon = resdef.Icon;
             
-            // The clear happens inside the loop, so only the last LevelIncrease entry is left.
-            this.ResourceList.Clear();
             this.ResourceList.Add(new ResourceContext(resicon, res.Key, res.Value));
           }
 
@@ -608,7 +607,7 @@ namespace IdleRocket
             TierUpgradeAvailable = false;
           }
 
-          CanUpgrade = UpgradeCost <= this.Resource1;          
+          CanUpgrade = UpgradeCost <= game.SaveData.Resources[structureModel.GetResource1()];          
           Name = EquippedComponent.ComponentId;
           Tier = EquippedComponent.Tier;
           Level = EquippedComponent.Level;
@@ -633,12 +632,12 @@ namespace IdleRocket
             ComponentTierDefinition tierDef = ComponentDefinition.Tiers[EquippedComponent.Tier];
             Dictionary<string, double> resIncrDict = tierDef.LevelIncrease;
 
+            this.ResourceList.Clear();
             foreach (var res in resIncrDict)
             {
               var resdef = Definitions.GetResourceDefinition(res.Key);
               string resicon = resdef.Icon;
 
-              // This branch does not clear the list first, so entries accumulate across upgrades.
               this.ResourceList.Add(new ResourceContext(resicon, res.Key, res.Value));
             }
 

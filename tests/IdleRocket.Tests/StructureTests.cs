@@ -185,6 +185,25 @@ namespace IdleRocket.Tests
             Assert.Equal(0, TestGame.Data.GetItemAmount("RocketMoney01"));
         }
 
+        [Fact]
+        public void PickerOffersTheNewestOfNineAndTenNumberedDestinations()
+        {
+            TestGame.Start();
+            var nine = Definitions.GetDestinationDefinition("RocketMoney09");
+            nine.DestinationId = "RocketMoney9";
+            try
+            {
+                TestGame.Data.CurrentData.AvailableTransactions["RocketMoney9"] = TestGame.Data.GetTransactionDefinition("RocketMoney09");
+                TestGame.Game.SaveData.Slots[0].UnlockedDestinations.AddRange(new[] { "RocketMoney9", "RocketMoney10" });
+                TestGame.Root.RocketHUD.Map.DestinationSelection.CheckForDestinations();
+                Assert.Equal("RocketMoney10", TestGame.Show(Destinations + "0.DestinationId"));
+            }
+            finally
+            {
+                nine.DestinationId = "RocketMoney09";
+            }
+        }
+
         // Job 9
         [Fact]
         public void MissionIsAttachedFlownAndCompleted()

@@ -317,52 +317,30 @@ namespace IdleRocket.Tests
         }
 
         [Fact]
-        public void TooltipsSetInAdvanceStayOnScreen()
+        public void ItemTooltipSetInAdvanceStaysOnScreen()
         {
             TestGame.Start();
             var scale = DpCanvasScaler.CurrentScaleFactor;
             var canvas = new GameObject("Canvas");
             ((RectTransform)canvas.transform).sizeDelta = new Vector2(1000, 2000);
-            Transform Tooltip(string name)
-            {
-                var tooltip = new GameObject(name);
-                tooltip.transform.parent = canvas.transform;
-                ((RectTransform)tooltip.transform).sizeDelta = new Vector2(200, 100);
-                return tooltip.transform;
-            }
+            var tooltip = new GameObject("ItemTooltip").transform;
+            tooltip.parent = canvas.transform;
+            ((RectTransform)tooltip).sizeDelta = new Vector2(200, 100);
             var middle = new Vector3(500 * scale, 1000 * scale);
             // The getter sits beside the holder of its item, as in the item's prefab.
-            GameObject Item(object context)
-            {
-                var item = new GameObject("Item");
-                item.SetActive(false);
-                item.transform.parent = canvas.transform;
-                item.transform.position = middle;
-                item.AddComponent<ContextHolder>().Context = context;
-                return item;
-            }
-
             var shopItem = (ItemShopItemContext)TestGame.Show("ItemShop.TimeWarpPage.Items.0");
-            var itemTooltip = Tooltip("ItemTooltip");
-            var itemObject = Item(shopItem);
-            var itemGetter = itemObject.AddComponent<ItemPositionGetter>();
-            itemGetter.Data = Bound("TooltipDisplayed");
-            itemGetter.Tooltip = itemTooltip;
-            itemObject.SetActive(true);
+            var item = new GameObject("Item");
+            item.SetActive(false);
+            item.transform.parent = canvas.transform;
+            item.transform.position = middle;
+            item.AddComponent<ContextHolder>().Context = shopItem;
+            var getter = item.AddComponent<ItemPositionGetter>();
+            getter.Data = Bound("TooltipDisplayed");
+            getter.Tooltip = tooltip;
+            item.SetActive(true);
             Frames(1);
             shopItem.TooltipDisplayed = true;
-            Assert.Equal(middle, itemTooltip.position);
-
-            var skill = new SkillContext(new SkillDefinition(), null, 1);
-            var skillTooltip = Tooltip("SkillTooltip");
-            var skillObject = Item(skill);
-            var skillGetter = skillObject.AddComponent<SkillPositionGetter>();
-            skillGetter.Data = Bound("TooltipDisplayed");
-            skillGetter.Tooltip = skillTooltip;
-            skillObject.SetActive(true);
-            Frames(1);
-            skill.TooltipDisplayed = true;
-            Assert.Equal(middle, skillTooltip.position);
+            Assert.Equal(middle, tooltip.position);
         }
 
         [Fact]

@@ -96,13 +96,13 @@ namespace IdleRocket
 
         public override void Update(float elapsed) {
             this.Amount = MelnoviaMain.Instance.DataManager.GetItemAmount(this.BoxType, 0, 0);
+            // Uses this type's own count, which OpenContainer opens, so the tutorial page does not
+            // show as openable from LootToken1 stock alone.
+            this.CanOpen = this.Amount > 0;
             // The tutorial page also counts LootToken1 pods in its total.
             if (BoxType.Equals("LootTokenTutorial")) {
                 this.Amount += MelnoviaMain.Instance.DataManager.GetItemAmount("LootToken1", 0, 0);
             }
-            // Uses this type's own count, which OpenContainer opens, so the tutorial page does not
-            // show as openable from LootToken1 stock alone.
-            this.CanOpen = MelnoviaMain.Instance.DataManager.GetItemAmount(this.BoxType, 0, 0) > 0;
         }
 
         /// <summary>

@@ -51,7 +51,7 @@ namespace IdleRocket
             {
                 var childRunAnim = runAnim;
                 var context = child.GetComponent<ContextHolder>() ? child.GetComponent<ContextHolder>().Context : null;
-                var resourceContext = !(context is ResourceContext) ? new ResourceContext(string.Empty, string.Empty, double.NegativeInfinity, -1d, null) : context as ResourceContext;
+                var resourceContext = context as ResourceContext ?? new ResourceContext(string.Empty, string.Empty, double.NegativeInfinity, -1d, null);
                 if (resourceContext.IconIsDisplayed || runAnim)
                 {
                     var text = child.GetComponent<TextMeshProUGUI>();
